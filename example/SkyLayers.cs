@@ -30,11 +30,10 @@ public static class SkyLayers
         meteors.simpleMeteorLightPrefab = (GameObject)Resources.Load("Prefabs/Meteors/SimpleMeteorLight");
         meteors.bigMeteorLightPrefab = (GameObject)Resources.Load("Prefabs/Meteors/BigMeteorLight");
 
-        // The ecliptic is a circle of the equator tilted by the obliquity.
+        // The ecliptic: its points are ecliptic longitudes, which the line turns into the scene itself.
         EclipticLine ecliptic = Layer<EclipticLine>(sky, "Ecliptic");
         ecliptic.eclipticPoints = 360;
         ecliptic.material = (Material)Resources.Load("Materials/Ecliptic");
-        ecliptic.transform.localRotation = Quaternion.Euler(-23.44f, 0, 0);
         Layer<HorizonLine>(sky, "Horizon").material = (Material)Resources.Load("Materials/Horizon");
 
         StarTrails trails = Layer<StarTrails>(sky, "StarTrails");

@@ -16,6 +16,7 @@ public class SatellitesScript : MonoBehaviour
 
 	readonly List<Satellite> satellites = new List<Satellite>();
 	readonly Dictionary<Satellite, SatelliteGameObject> gameObjects = new Dictionary<Satellite, SatelliteGameObject>();
+	bool night;
 
 	/// <summary>
 	/// Shows the satellite on the sky (the search adds the one it selects).
@@ -31,6 +32,7 @@ public class SatellitesScript : MonoBehaviour
 			SatelliteGameObject obj = ((GameObject)Instantiate(prefab)).GetComponent<SatelliteGameObject>();
 			obj.transform.parent = transform;
 			obj.Create(satellite, mainCamera, hudCamera);
+			UpdateColors(obj);
 			gameObjects[satellite] = obj;
 		}
 	}
@@ -40,6 +42,8 @@ public class SatellitesScript : MonoBehaviour
 		List<Satellite> onScreen = SkyCore.objects.satellitesOnScreen;
 		onScreen.Clear();
 		bool bought = StoreProvider.Instance.ItemInstalled("SWStore.Satellites");
+		bool nightChanged = night != States.IsNightMode;
+		night = States.IsNightMode;
 		foreach (Satellite satellite in satellites)
 		{
 			if (States.isSatellitesVisible && satellite.IsValidTime && satellite.IsVisible)
@@ -47,9 +51,19 @@ public class SatellitesScript : MonoBehaviour
 			SatelliteGameObject obj;
 			if (gameObjects.TryGetValue(satellite, out obj))
 			{
+				if (nightChanged)
+					UpdateColors(obj);
 				obj.bought = bought;
 				obj.UpdateVisibility();
 			}
 		}
+	}
+
+	/// <summary>
+	/// The style's colours of the point, the trail and the model (night mode's while it is on).
+	/// </summary>
+	static void UpdateColors(SatelliteGameObject obj)
+	{
+		obj.UpdateColors(Styles.Instance.ColorByKey("satellitePoint"), Styles.Instance.ColorByKey("satelliteTail"), Styles.Instance.ColorByKey("satelliteModel"));
 	}
 }

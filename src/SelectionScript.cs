@@ -1,4 +1,4 @@
-// The selected sky object: a tap on the sky selects the object nearest to the finger (or clears the selection),
+// The selected sky object: a tap on the sky selects the object shown nearest to the finger (or clears the selection),
 // and the info screen and the search select one by code.
 using System;
 using System.Collections.Generic;
@@ -59,7 +59,7 @@ public class SelectionScript : MonoBehaviour
 			foreach (SkyObject obj in list)
 			{
 				Vector3D p = MathEx.WorldToScreenCenteredPoint(obj.direction, viewer.Rotation, viewer.Tan);
-				if (p.z <= 0)
+				if (p.z <= 0 || !IsShown(obj))
 					continue;
 				double d = Math.Sqrt((p.x - tap.x) * (p.x - tap.x) + (p.y - tap.y) * (p.y - tap.y));
 				if (d < best)
@@ -72,5 +72,23 @@ public class SelectionScript : MonoBehaviour
 			Unselect();
 		else
 			SetSelectedObject(nearest);
+	}
+
+	/// <summary>
+	/// Whether the sky shows the object and it may be selected: a solar body the database marks selectable and
+	/// drawn (the small bodies with their pack), a deep-sky object with its pack, an active meteor shower, a
+	/// satellite while the satellites are shown.
+	/// </summary>
+	static bool IsShown(SkyObject obj)
+	{
+		SolarObject solar = obj as SolarObject;
+		Meteor meteor = obj as Meteor;
+		if (solar != null)
+			return solar.IsSelectable && SkyCore.solar.GetSolarGameObject(solar.id) != null;
+		if (meteor != null)
+			return meteor.visible;
+		if (obj.type == SkyObjectType.DeepSpace)
+			return GameObject.Find("Sky/DeepSpaceObjects").GetComponent<DSOScript>().IsBought;
+		return obj.type != SkyObjectType.Satellite || States.isSatellitesVisible;
 	}
 }

@@ -118,6 +118,23 @@ public class SkyModelTests
         Assert.True(moon.GetPhaseAngleAtTransitTime(waningCrescent) < 0, "waning");
     }
 
+    [Fact]
+    public void TheMoonFacesTheEarthAndSaturnsRingsOpenAsPublished()
+    {
+        // 1992 April 12.0 (Meeus 53.a): the point of the Moon below the Earth lies at the optical libration, l = -1.206,
+        // b = +4.194 degrees (its longitude as the atlas counts it).
+        double jd = 2448724.5, lon, lat;
+        MathEx.DecartToLonLatDeg(QuaternionD.Inverse(Moon.GetLocalRotation(jd)) * -Moon.GetEclipticPosition(jd), out lon, out lat);
+        Assert.Equal(-1.206, lon + 90, 0.1);
+        Assert.Equal(4.194, lat, 0.1);
+
+        // 1992 December 16.0 (Meeus 45.a): the Earth stands B = 16.442 degrees above Saturn's equator, its rings' plane.
+        BaseSolarObject saturn = new BaseSolarObject(SkyObjectType.Planet, 6, "Saturn", new PlanetMath("Saturn"), Sun, 58232.0 / 6400);
+        jd = 2448972.5;
+        Vector3D toEarth = (Earth.GetHeliocentricEclipticPosition(jd) - saturn.GetHeliocentricEclipticPosition(jd)).normalized;
+        Assert.Equal(16.442, Math.Asin(Vector3D.Dot(toEarth, saturn.GetLocalRotation(jd) * Vector3D.up)) * 180 / Math.PI, 0.1);
+    }
+
     [Theory]
     [InlineData(0.0, 1.0)]
     [InlineData(Math.PI / 2, 0.5)]

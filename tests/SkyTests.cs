@@ -218,6 +218,12 @@ public class SkyTests
 			Frames(30);
 			Assert.True(rings.gameObject.activeSelf);
 		}
+		// Zoomed out to the point and in again.
+		foreach (float fov in new[] { 90f, 0.05f })
+		{
+			SkyCore.skyViewer.UniversalFieldOfView = fov;
+			Frames(60);
+		}
 
 		// The pack of small bodies installed: the asteroids, dwarfs and comets join.
 		((StoreEntry)StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.ExtSS")).State = StoreItemState.Installed;
@@ -254,6 +260,12 @@ public class SkyTests
 		Assert.False(drawn.model.gameObject.activeSelf);
 		Assert.True(drawn.tail.gameObject.activeSelf);
 		Assert.Equal(8 * 4, drawn.tail.GetComponent<MeshFilter>().mesh.vertices.Length);
+		// In the style's colours, red in night mode.
+		Assert.Equal(1, drawn.point.renderer.material.GetColor("_Color").g);
+		States.IsNightMode = true;
+		Frames(1);
+		Assert.Equal(0, drawn.point.renderer.material.GetColor("_Color").g);
+		States.IsNightMode = false;
 
 		// Seen from Luxor as it passes near overhead, zoomed in close, the time stopped: the trail goes, and with the
 		// model's file there but the pack not installed, it is still the point.
@@ -342,7 +354,7 @@ public class SkyTests
 		Transform layer = GameObject.Find("Sky/Constellations").transform;
 		// The nearest constellation, once the view has held still a moment: its art and its figure.
 		Frames(32);
-		Assert.NotNull(layer.Find("Ori").GetComponent<ConstellationGameObject>());
+		Assert.NotNull(layer.Find("Ori").GetComponent<ConstellationGameObject>().ImageLodMesh);
 		StarGraph figure = layer.Find("Ori graph").GetComponent<StarGraph>();
 		Assert.Equal(orion.numberOfStars * 4, figure.transform.Find("Vertices").GetComponent<MeshFilter>().mesh.vertices.Length);
 
@@ -405,6 +417,9 @@ public class SkyTests
 		Frames(2);
 		// The ecliptic: a circle of 360 points, shown only when the setting is on.
 		Assert.Equal(360 * 4, sky.Find("Ecliptic").GetComponent<MeshFilter>().mesh.vertices.Length);
+		// It reaches the obliquity north of the equator.
+		Transform line = sky.Find("Ecliptic");
+		Assert.Equal(23.44, System.Linq.Enumerable.Max(line.GetComponent<MeshFilter>().mesh.vertices, v => SkyUtils.WorldToRaDec((Vector3D)(line.localRotation * v)).y), 1);
 		Assert.Equal(0, ecliptic.GetColor("_Color").a);
 		States.ShowEcliptic = true;
 		Frames(1);
@@ -431,15 +446,15 @@ public class SkyTests
 		Assert.True(horizon.GetColor("_Color").a > before);
 		Assert.Equal(1, horizon.GetColor("_Color").a);
 
-		// A trajectory shown, then all hidden: it fades and is dropped.
-		SkyCore.ShowTrajectory(SkyCore.objects.SolarObjectByTag("Mars"), SkyCore.navigator.JD);
+		// A trajectory shown, its current point on the body, then all hidden: it fades and is dropped.
+		SkyCore.ShowTrajectory(SkyCore.objects.moon, SkyCore.navigator.JD);
 		Frames(2);
 		Assert.Equal(1, SkyCore.TrajectoryCount());
-		Assert.NotNull(GameObject.Find("Sky/Trajectory Mars"));
+		Assert.Equal(0, Vector3D.Distance((Vector3D)GameObject.Find("Sky/Trajectory Moon").transform.position, SkyCore.objects.moon.position), 2);
 		SkyCore.HideTrajectories();
 		Frames(65);
 		Assert.Equal(0, SkyCore.TrajectoryCount());
-		Assert.Null(GameObject.Find("Sky/Trajectory Mars"));
+		Assert.Null(GameObject.Find("Sky/Trajectory Moon"));
 
 		// Star trails while the time runs, gone when it stops.
 		States.isNow = false;
@@ -532,6 +547,19 @@ public class SkyTests
 			Pinch(centre, 110, 10);
 		Assert.Equal(SkyViewerScript.MaxFov, viewer.UniversalFieldOfView);
 
+		// A tap selects nothing where the sky shows nothing that may be selected: M13 without the deep-sky pack, the Earth
+		// below the horizon (at a time when nothing else is there).
+		viewer.UniversalFieldOfView = 40;
+		States.isNow = false;
+		SkyCore.navigator.JD = 2461000.5;
+		foreach (SkyObject obj in new SkyObject[] { SkyCore.objects.deepSpaceObjects.Find(d => d.name == "M13"), SkyCore.objects.earth })
+		{
+			LookAt(obj);
+			Ui.Tap(centre);
+			Assert.Null(SkyCore.selection.GetSelectedObject);
+		}
+		SkyCore.SetTimeIsNow();
+
 		// A tap beside Betelgeuse selects it.
 		Star betelgeuse = SkyCore.objects.stars.Find(s => s.HR == 2061);
 		LookAt(betelgeuse);
@@ -598,6 +626,18 @@ public class SkyTests
 		Vector3D direction = viewer.ObserverDirection;
 		Hold(Quaternion.identity, 10);
 		Assert.Equal(1, Vector3D.Dot(direction, viewer.ObserverDirection), 6);
+
+		// On again after the app was away (the filter starts afresh), held in landscape with the screen's right edge up, its
+		// camera at azimuth 135, altitude 40: the attitude and gravity in the screen's frame (east-north-up), the magnetic
+		// field (north and down) in the device's own, as a device reports them.
+		SkyCore.spotterSwitcher.On = true;
+		Player.Pause(true);
+		Player.Pause(false);
+		Input.gyro.gravity = new Vector3(0, -0.766044f, 0.642788f);
+		Input.compass.rawVector = new Vector3(-21.5514f, 14.1421f, 36.5450f);
+		Hold(new Quaternion(0.346829f, -0.837319f, -0.390448f, 0.161729f), 40);
+		Assert.InRange(SkyCore.navigator.Azimuth(viewer.ObserverDirection), 134, 136);
+		Assert.InRange(SkyCore.navigator.Altitude(viewer.ObserverDirection), 39, 41);
 		Assert.Empty(Player.Exceptions);
 	}
 

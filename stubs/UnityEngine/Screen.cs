@@ -16,7 +16,17 @@ namespace UnityEngine
         public static int width;
         public static int height;
         public static float dpi;
-        public static ScreenOrientation orientation;
+        static ScreenOrientation orientationSet;
+
+        /// <summary>
+        /// Read back as a device reports it, the orientation the screen is in: with AutoRotation set, landscape
+        /// while the screen is wider than high, else portrait.
+        /// </summary>
+        public static ScreenOrientation orientation
+        {
+            get { return orientationSet != ScreenOrientation.AutoRotation ? orientationSet : width > height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait; }
+            set { orientationSet = value; }
+        }
         public static bool autorotateToPortrait, autorotateToPortraitUpsideDown, autorotateToLandscapeLeft, autorotateToLandscapeRight;
 
         internal static void Reset()
@@ -24,7 +34,7 @@ namespace UnityEngine
             width = 1280;
             height = 720;
             dpi = 320;
-            orientation = ScreenOrientation.LandscapeLeft;
+            orientationSet = ScreenOrientation.LandscapeLeft;
             autorotateToPortrait = autorotateToPortraitUpsideDown = autorotateToLandscapeLeft = autorotateToLandscapeRight = false;
         }
 

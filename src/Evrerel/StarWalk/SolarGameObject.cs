@@ -127,14 +127,14 @@ namespace Evrerel.StarWalk
                 }
 
                 // With preloading on, a surface shown as a point still loads while busy and is
-                // freed once no longer busy.
+                // freed once no longer busy and faded out.
                 if (FeatureAvailability.SupportPreloadSelectedObject && last && surface != null)
                 {
                     if (!surface.IsReady && SkyCore.IsBusy(solarObject))
                     {
                         surface.LoadResources();
                     }
-                    if (surface.IsReady && !SkyCore.IsBusy(solarObject))
+                    if (surface.IsReady && !SkyCore.IsBusy(solarObject) && !surface.gameObject.activeSelf)
                     {
                         surface.UnloadResources();
                     }

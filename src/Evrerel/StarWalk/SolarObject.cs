@@ -232,7 +232,8 @@ namespace Evrerel.StarWalk {
         }
 
         public Vector3D TrajectoryShift(bool fixParents) {
-            Vector3D shift = SkyCore.navigator.GetObserverHeliocentricEclipticPosition();
+            // The scene's origin is the centre of the observer's home body, not the observer.
+            Vector3D shift = SkyCore.navigator.GetObserverHeliocentricEclipticPosition() - SkyCore.navigator.GetObserverPosition();
             if (fixParents && baseObject.parent != null)
                 shift -= baseObject.parent.GetHeliocentricEclipticPosition(SkyCore.navigator.JD);
             return shift;

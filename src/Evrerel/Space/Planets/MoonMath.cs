@@ -4,24 +4,13 @@ using Evrerel.Lib;
 
 namespace Evrerel.Space.Planets
 {
-	public class MoonMath : IBodyMath
+	public class MoonMath : BodyRotation, IBodyMath
 	{
 		const double SiderealMonth = 27.321661;
 		const double MeanDistanceKM = 384400;
 
-		public bool HasRotation()
+		public MoonMath() : base("Moon")
 		{
-			return false;
-		}
-
-		public QuaternionD GetSpin(double jd)
-		{
-			return QuaternionD.identity;
-		}
-
-		public QuaternionD GetEquatorOrientation(double jd)
-		{
-			return QuaternionD.identity;
 		}
 
 		public Vector3D GetPosition(double jd)
@@ -43,11 +32,6 @@ namespace Evrerel.Space.Planets
 		public double GetOrbitSize()
 		{
 			return MeanDistanceKM * AstroConstants.UnitsInKM;
-		}
-
-		public double GetRotationPeriod()
-		{
-			return SiderealMonth;
 		}
 
 		public bool Validate(double jd)

@@ -6,7 +6,7 @@ using Evrerel.Lib;
 
 namespace Evrerel.Space.Planets
 {
-	public class PlanetMath : IBodyMath
+	public class PlanetMath : BodyRotation, IBodyMath
 	{
 		// a (AU), e, I, L, long. of perihelion, long. of node (degrees) at J2000, then their rates per century.
 		static readonly Dictionary<string, double[]> elements = new Dictionary<string, double[]>
@@ -45,24 +45,9 @@ namespace Evrerel.Space.Planets
 			return name != null && elements.ContainsKey(name);
 		}
 
-		public PlanetMath(string name)
+		public PlanetMath(string name) : base(name)
 		{
 			el = elements[name];
-		}
-
-		public bool HasRotation()
-		{
-			return false;
-		}
-
-		public QuaternionD GetSpin(double jd)
-		{
-			return QuaternionD.identity;
-		}
-
-		public QuaternionD GetEquatorOrientation(double jd)
-		{
-			return QuaternionD.identity;
 		}
 
 		public Vector3D GetPosition(double jd)
@@ -88,11 +73,6 @@ namespace Evrerel.Space.Planets
 		public double GetOrbitSize()
 		{
 			return el[0] * Utils.AUInKM;
-		}
-
-		public double GetRotationPeriod()
-		{
-			return 0;
 		}
 
 		public bool Validate(double jd)

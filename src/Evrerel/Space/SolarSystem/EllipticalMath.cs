@@ -5,14 +5,14 @@ using Evrerel.StarWalk;
 
 namespace Evrerel.Space.SolarSystem
 {
-	public class EllipticalMath : IBodyMath
+	public class EllipticalMath : BodyRotation, IBodyMath
 	{
 		// Gauss's constant in degrees per day: the mean motion of a body at 1 AU.
 		const double GaussDegreesPerDay = 0.9856076686;
 
 		readonly double a, e, i, node, peri, perihelionJD, meanMotion;
 
-		public EllipticalMath(EllipticalObject elements)
+		public EllipticalMath(EllipticalObject elements) : base(elements.name)
 		{
 			const double d2r = Math.PI / 180;
 			e = elements.e;
@@ -22,21 +22,6 @@ namespace Evrerel.Space.SolarSystem
 			peri = elements.peri * d2r;
 			perihelionJD = elements.perihelionJD;
 			meanMotion = GaussDegreesPerDay / Math.Pow(a, 1.5) * d2r;
-		}
-
-		public bool HasRotation()
-		{
-			return false;
-		}
-
-		public QuaternionD GetSpin(double jd)
-		{
-			return QuaternionD.identity;
-		}
-
-		public QuaternionD GetEquatorOrientation(double jd)
-		{
-			return QuaternionD.identity;
 		}
 
 		public Vector3D GetPosition(double jd)
@@ -53,11 +38,6 @@ namespace Evrerel.Space.SolarSystem
 		public double GetOrbitSize()
 		{
 			return a * Utils.AUInKM;
-		}
-
-		public double GetRotationPeriod()
-		{
-			return 0;
 		}
 
 		public bool Validate(double jd)
@@ -79,21 +59,10 @@ namespace Evrerel.Space.SolarSystem
 	/// <summary>
 	/// The Sun: the centre of the heliocentric frame, with no orbit.
 	/// </summary>
-	public class SunMath : IBodyMath
+	public class SunMath : BodyRotation, IBodyMath
 	{
-		public bool HasRotation()
+		public SunMath() : base("Sun")
 		{
-			return false;
-		}
-
-		public QuaternionD GetSpin(double jd)
-		{
-			return QuaternionD.identity;
-		}
-
-		public QuaternionD GetEquatorOrientation(double jd)
-		{
-			return QuaternionD.identity;
 		}
 
 		public Vector3D GetPosition(double jd)
@@ -107,11 +76,6 @@ namespace Evrerel.Space.SolarSystem
 		}
 
 		public double GetOrbitSize()
-		{
-			return 0;
-		}
-
-		public double GetRotationPeriod()
 		{
 			return 0;
 		}
