@@ -237,6 +237,30 @@ public class HudTests
 		Assert.True(States.isNow);
 		Assert.Equal(1, PlayerPrefs.GetInt("isNow"));
 		Assert.Equal(SkyCore.NowJD, SkyCore.navigator.JD, 6);
+
+		// The fields show each date in the device zone's offset of that date: winter and summer time in Berlin.
+		Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+		TimeZoneInfo.ClearCachedData();
+		try
+		{
+			States.isNow = false;
+			Func<int, string> hourOn = month => {
+				SkyCore.navigator.JD = Evrerel.Space.AstroConstants.DateToJD(new DateTime(2026, month, 15, 0, 25, 0));
+				Hud.Steps(2);
+				return picker.GetChild<SpriteText>("hour/Title", false).Text;
+			};
+			Assert.Equal("01", hourOn(1));
+			Assert.Equal("02", hourOn(7));
+			// A date before year 1, which DateTime cannot hold, shows too.
+			SkyCore.navigator.JD = 1356538.5;
+			Hud.Steps(2);
+			Assert.Equal("999 BC", picker.GetChild<SpriteText>("year/Title", false).Text);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("TZ", null);
+			TimeZoneInfo.ClearCachedData();
+		}
 		Assert.Empty(Player.Exceptions);
 	}
 

@@ -65,6 +65,15 @@ public class StoreScreenTests
 
 			Ui.Tap(Ui.ScreenPoint(store.transform.Find("NavigationBar/Back").GetComponent<Control>()));
 			Assert.False(store.IsItemOpen);
+
+			// The Special tab has its own banner, which opens its own pack.
+			Ui.Tap(Ui.ScreenPoint(store.transform.Find("Tabs/Tab 1").GetComponent<Control>()));
+			Player.Run(2);
+			Transform banner = store.transform.Find("Page/StoreItemBanner(Clone)");
+			Assert.Equal("RED", Named<SpriteText>(banner, "StoreItemTitle").Text);
+			Ui.Tap(Ui.ScreenPoint(banner.Find("Border/StoreItemButton").GetComponent<Control>()));
+			Player.Run(2);
+			Assert.Equal("A special edition in red.", Named<SpriteText>(description, "ItemDescription").Text);
 			Assert.Empty(Player.Exceptions);
 		}
 	}

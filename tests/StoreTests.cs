@@ -239,7 +239,7 @@ public class StoreTests
 			Assert.Equal(5, store.GetItemsCount(0, 0));
 			Assert.Equal("SWStore.Bundle", store.GetStoreItem(0, -1, 0).inappID);
 			Assert.Equal("SWStore.RED", store.GetStoreItem(1, 0, 0).inappID);
-			Assert.Null(store.GetStoreItem(1, -1, 0));
+			Assert.Equal("SWStore.RED", store.GetStoreItem(1, -1, 0).inappID);
 			StoreEntry dso = store.GetStoreEntryByInAppID("SWStore.DSO");
 			Assert.Equal(BubbleType.Star, dso.bubbleType);
 			Assert.Equal(new Color(0x1E / 255f, 0x5A / 255f, 0x96 / 255f), dso.ItemColor);

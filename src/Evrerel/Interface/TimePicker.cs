@@ -1,6 +1,7 @@
 // The date and time of the sky: a clock button that opens the fields year, month, day, hour and minute, of which the
 // one tapped is the unit the time spinner moves by, and a "now" button. The fields show JD in the device's time zone.
 using System;
+using Evrerel.Space;
 using UnityEngine;
 
 namespace Evrerel.Interface
@@ -128,7 +129,8 @@ namespace Evrerel.Interface
 
 		void ShowDate()
 		{
-			double local = jd + TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalDays;
+			// The zone's offset on the date shown (before year 1, which DateTime cannot hold, that of year 1).
+			double local = jd + AstroConstants.LocalZoneHour(Math.Max(jd, AstroConstants.DateToJD(DateTime.MinValue))) / 24;
 			int year, month, day, hour, minute;
 			Calendar(local, out year, out month, out day, out hour, out minute);
 			string[] values = { format_year(year), date_int(month), date_int(day), date_int(hour), date_int(minute) };
