@@ -55,14 +55,17 @@ static class Hud
 		Steps(30);
 		var menu = GameObject.Find("Interface/MenuView").GetComponent<NewMenuView>();
 		if (page != null && menu.CurrentItem != page)
-			Row(menu, page).OnButtonClick(Row(menu, page));
+		{
+			Tap(Row(menu, page));
+			Steps(2);
+		}
 		return menu;
 	}
 
 	/// <summary>The menu's row of the item named.</summary>
 	public static TextButton Row(NewMenuView menu, string name)
 	{
-		return menu.transform.Find(name).GetComponent<TextButton>();
+		return menu.GetComponentsInChildren<TextButton>().First(row => row.name == name);
 	}
 
 	public static void Steps(int frames)
@@ -371,11 +374,90 @@ public class HudTests
 		var row = Hud.Row(menu, "Water");
 		row.OnButtonClick(row);
 		Assert.Equal(water, ui.GetBoolean("Water"));
+		// Opened again, the menu shows them dimmed.
+		Panels.CloseAll();
+		Hud.Steps(30);
+		menu = Hud.Menu("Settings");
+		Assert.Equal(0.5f, Hud.Row(menu, "Water").alpha);
+		Assert.Equal(0.5f, Hud.Row(menu, "Atmosphere").alpha);
 		States.UpdateVisualEffectsBlock(false);
 		Assert.True(ui.IsItemEnabled("Water"));
 
 		Assert.Throws<InvalidOperationException>(() => ui.PerformAction("NoSuchAction", null));
 		Assert.Throws<InvalidOperationException>(() => ui.GetBoolean("NoSuchItem"));
+	}
+
+	/// <summary>
+	/// Every row of the first page and of Settings is brought on screen, by drawing the list up where the rows run
+	/// past it, and takes the tap there.
+	/// </summary>
+	[Theory]
+	[InlineData(1280, 720)]
+	[InlineData(720, 1280)]
+	public void EveryMenuRowComesOnScreenAndTakesTheTap(int width, int height)
+	{
+		Hud.Start(device: () => { Screen.width = width; Screen.height = height; });
+		Hud.Steps(2);
+		float magnitude = States.magnitude;
+		foreach (string page in new[] { null, "Settings" })
+		{
+			var menu = Hud.Menu(page);
+			TextButton[] rows = menu.GetComponentsInChildren<TextButton>();
+			foreach (TextButton row in rows)
+			{
+				Vector2 centre = new Vector2(width, height) / 2;
+				for (int i = 0; i < 10 && Mathf.Abs(row.position.y) + row.size_in_pixels.y / 2 > height / 2; i++)
+				{
+					Ui.Swipe(centre, centre + new Vector2(0, 40));
+					Hud.Steps(60);
+				}
+				Assert.InRange(Mathf.Abs(row.position.y) + row.size_in_pixels.y / 2, 0, height / 2);
+				Assert.Same(row, MouseManager.ControlAt(Ui.ScreenPoint(row)));
+			}
+			Hud.Tap(rows.Last());
+			Hud.Steps(2);
+			Panels.CloseAll();
+			Hud.Steps(30);
+		}
+		// The last rows: Rate and the stars' magnitude.
+		Assert.Equal("market://details?id=" + Versions.BundleId, Application.OpenedURLs.Last());
+		Assert.NotEqual(magnitude, States.magnitude);
+		Assert.Empty(Player.Exceptions);
+	}
+
+	[Fact]
+	public void BackLeadsFromAMenuPageToTheFirstAndOutAndTheMenuOpensOnItsFirstPage()
+	{
+		Hud.Start();
+		Hud.Steps(2);
+		var menu = Hud.Menu("Settings");
+		Input.PressKey(KeyCode.Escape);
+		Hud.Steps(2);
+		Assert.Null(menu.CurrentItem);
+		Input.PressKey(KeyCode.Escape);
+		Hud.Steps(30);
+		Assert.False(Panels.IsOpen(PanelType.Menu));
+
+		// Closed on the city list, the menu opens again on its first page.
+		menu = Hud.Menu(null);
+		Hud.Tap(Hud.Row(menu, "OpenLocation"));
+		Hud.Steps(2);
+		Assert.Equal("Location", menu.CurrentItem);
+		Panels.CloseAll();
+		Hud.Steps(30);
+		menu = Hud.Menu(null);
+		Assert.Null(menu.CurrentItem);
+
+		// Back from the city list takes its bar away too, and the first page's rows take their taps.
+		Hud.Tap(Hud.Row(menu, "OpenLocation"));
+		Hud.Steps(2);
+		Input.PressKey(KeyCode.Escape);
+		Hud.Steps(2);
+		Assert.Null(menu.CurrentItem);
+		Hud.Tap(Hud.Row(menu, "Settings"));
+		Hud.Steps(2);
+		Assert.Equal("Settings", menu.CurrentItem);
+		Assert.Empty(Player.Exceptions);
 	}
 
 	[Fact]
@@ -576,6 +658,8 @@ public class HudTests
 		Assert.Same(Panels.GetPanel(PanelType.Menu), Panels.CurrentOpenPanel());
 
 		// An OK alert has no Cancel button.
+		Panels.CloseAll();
+		Hud.Steps(30);
 		Assert.True(Panels.ShowAlertOk("Title", "Text", who => answers.Add(who.name)));
 		Hud.Steps(30);
 		Assert.Null(Panels.GetPanel(PanelType.AlertOk).GetChild<Button>("ButtonCancel", false));
@@ -584,8 +668,6 @@ public class HudTests
 		Assert.Equal(new[] { "ButtonCancel", "ButtonOk" }, answers);
 
 		// The device's Back key closes the panel on top that listens for it.
-		Panels.CloseAll();
-		Hud.Steps(30);
 		((IMenuController)SkyCore.interfaceScript).PerformAction("OpenSkyLive", null);
 		Hud.Steps(30);
 		Assert.True(Panels.IsOpen(PanelType.SkyLive));

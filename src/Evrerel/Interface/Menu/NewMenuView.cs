@@ -1,6 +1,6 @@
 // The main menu panel: a page of rows built from MenuBuilder's items, each showing its value from the menu
 // controller and telling the controller when it is tapped; a page item opens its own rows, or the content a
-// caller added for it (the location list).
+// caller added for it (the location list). The Back key leads from a page to the first one, and from there out.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -18,7 +18,7 @@ namespace Evrerel.Interface.Menu
 		readonly Dictionary<string, KeyValuePair<Control, NavigationBar>> children = new Dictionary<string, KeyValuePair<Control, NavigationBar>>();
 		readonly List<TextButton> rows = new List<TextButton>();
 		readonly List<MenuBuilder.Item> items = new List<MenuBuilder.Item>();
-		Control openChild;
+		ScrollView list;
 
 		/// <summary>
 		/// The page shown: null for the first one.
@@ -29,7 +29,35 @@ namespace Evrerel.Interface.Menu
 		{
 			this.controller = controller;
 			this.builder = builder;
+			list = GetChild<ScrollView>("Rows");
 			OpenItem(null);
+		}
+
+		public override void WillOpen()
+		{
+			base.WillOpen();
+			// Each opening starts on the first page, its rows showing their values and dimming as they are now.
+			OpenItem(null);
+		}
+
+		public override void DidOpen()
+		{
+			base.DidOpen();
+			HardwareInputManager.BackPressed += Back;
+		}
+
+		public override void DidClose()
+		{
+			HardwareInputManager.BackPressed -= Back;
+			base.DidClose();
+		}
+
+		void Back()
+		{
+			if (CurrentItem != null)
+				OpenItem(null);
+			else
+				Close();
 		}
 
 		/// <summary>
@@ -53,9 +81,11 @@ namespace Evrerel.Interface.Menu
 		public void OpenItem(string name)
 		{
 			CurrentItem = name;
-			if (openChild != null)
-				openChild.gameObject.SetActive(false);
-			openChild = null;
+			foreach (KeyValuePair<Control, NavigationBar> other in children.Values)
+			{
+				other.Key.SetActive(false);
+				other.Value.SetActive(false);
+			}
 			foreach (TextButton row in rows)
 				Destroy(row.gameObject);
 			rows.Clear();
@@ -64,13 +94,15 @@ namespace Evrerel.Interface.Menu
 			KeyValuePair<Control, NavigationBar> child;
 			if (name != null && children.TryGetValue(name, out child))
 			{
-				openChild = child.Key;
 				child.Key.gameObject.SetActive(true);
 				child.Value.gameObject.SetActive(true);
 			}
 			List<MenuBuilder.Item> page = name == null ? builder.Root : Find(builder.Root, name);
+			list.SetActive(page != null);
 			if (page == null)
 				return;
+			list.ContentSize = rowHeight * page.Count;
+			list.ScrollToPos(0, false);
 			foreach (MenuBuilder.Item item in page)
 				AddRow(item);
 		}
@@ -94,8 +126,9 @@ namespace Evrerel.Interface.Menu
 		{
 			TextButton row = ((GameObject)Instantiate(Resources.Load("Prefabs/Interface/Buttons/TextButton"))).GetComponent<TextButton>();
 			row.name = item.name;
-			row.transform.parent = transform;
-			row.BorderMin.y = -rowHeight * rows.Count;
+			row.transform.parent = list.CreateItem(0, 0).transform;
+			row.Anchor = new[] { Control.anchor.CENTER, Control.anchor.MAX_SIDE };
+			row.BorderMax.y = rowHeight * rows.Count;
 			row.OnButtonClick = _ => Click(item);
 			rows.Add(row);
 			items.Add(item);
