@@ -58,8 +58,15 @@ public class InfoTests
 		Assert.Equal(new[] { "Object", "GenInfo", "Figures", "Myth", "Missions", "Interior", "Wiki" }, Sections(info));
 		// Missions and Interior come with the planets upgrade, not bought.
 		Assert.Equal(new[] { "Missions", "Interior" }, Sections(info, true));
+		// The section menu scrolls up to its last button.
+		Vector2 menu = Ui.ScreenPoint(info.Find("PanelMenu/MenuScrollView").GetComponent<Control>());
+		Ui.Swipe(menu, menu + new Vector2(0, 200));
+		SkyApp.Steps(60);
+		Control wiki = info.Find("PanelMenu/MenuScrollView/MenuWiki").GetComponent<Control>();
+		Assert.True(Ui.ScreenPoint(wiki).y - wiki.size.y / 2 >= 0);
 
 		Section(info, "GenInfo");
+		Assert.Equal("Mars - General Info", Title(info));
 		Assert.StartsWith("Mars is the fourth planet", Text(info, "TextList"));
 		Assert.True(info.Find("PanelSlider/MainView/TextList").gameObject.activeInHierarchy);
 
@@ -213,6 +220,19 @@ public class InfoTests
 		SkyApp.Steps(30);
 		Assert.Equal("Mars has a crust, a mantle and an iron core.", Text(info, "InteriorList"));
 		Assert.True(info.Find("PanelSlider/MainView/InteriorList").gameObject.activeInHierarchy);
+		SkyApp.NoExceptions();
+	}
+
+	[Fact]
+	public void AStarsFiguresListItsValues()
+	{
+		SkyApp.Start();
+		Transform info = OpenInfo(SkyApp.ByTitle("Vega"));
+
+		Section(info, "Figures");
+		TableRow[] rows = info.Find("PanelSlider/MainView/TableList").GetComponentsInChildren<TableRow>();
+		Assert.Equal(new[] { "Right ascension", "Declination", "Visual magnitude", "Distance from the Sun", "Spectral class" },
+			rows.Select(r => r.transform.Find("LeftPart/Left").GetComponent<SpriteText>().Text));
 		SkyApp.NoExceptions();
 	}
 

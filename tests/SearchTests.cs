@@ -192,6 +192,8 @@ public class SearchTests
 			bool below = SkyUtils.Altitude(obj.position, SkyCore.navigator) < 0;
 			Assert.Equal(below ? "cellDarkTextColor" : "cellTextColor", row.TextColorTag);
 			Assert.Equal(below ? "cellDarkBottomTextColor" : "cellBottomTextColor", row.CommentColorTag);
+			// Dimmed rows are drawn darker than the white of the others.
+			Assert.Equal(below, row.GetComponentsInChildren<SpriteText>().First(t => t.Text == row.Text).color != Color.white);
 			checkedRows++;
 		}
 		Assert.True(checkedRows >= 4);
@@ -221,6 +223,12 @@ public class SearchTests
 		Ui.Tap(Ui.ScreenPoint(common.GetItem(0, 0)));
 		SkyApp.Steps(3);
 		Assert.Equal(new[] { "No more satellites", "VANGUARD 1" }, Rows(common).Keys.OrderBy(k => k));
+		// One found by its catalogue name.
+		SkyApp.Tap(view.transform, "EditBar/BackButton");
+		Type(view, "hst");
+		Ui.Tap(Ui.ScreenPoint(common.GetItem(0, 0)));
+		SkyApp.Steps(3);
+		Assert.Equal(new[] { "Hubble Space Telescope", "No more satellites" }, Rows(common).Keys.OrderBy(k => k));
 		SkyApp.NoExceptions();
 	}
 
@@ -239,6 +247,24 @@ public class SearchTests
 		Assert.True(SkyCore.skyViewer.IsAnimating);
 		SkyApp.Steps(20);
 		Assert.False(SkyApp.Panels.IsOpen(PanelType.Search));
+	}
+
+	[Fact]
+	public void AfterAPickInsideAGroupTheNextSearchListsItsResults()
+	{
+		SearchView view = Open();
+		SearchList common = List(view, "CommonList"), child = List(view, "ChildList");
+		Ui.Tap(Ui.ScreenPoint(Rows(common)["Lyra"].Right.transform.Find("Button").GetComponent<Control>()));
+		SkyApp.Steps(20);
+		Ui.Tap(Ui.ScreenPoint(Rows(child)["Vega"]));
+		SkyApp.Steps(20);
+		Assert.Equal("Vega", SkyCore.selection.GetSelectedObject.Title);
+
+		SkyApp.Click("Interface/SearchButton");
+		SkyApp.Steps(20);
+		Type(view, "Betel");
+		Assert.True(common.gameObject.activeSelf);
+		Assert.Equal(new[] { "Betelgeuse", "Load more" }, Rows(common).Keys.OrderBy(k => k));
 	}
 
 	[Fact]

@@ -397,13 +397,13 @@ public class SkyModelTests
         try
         {
             ICollection<Satellite> found = null;
-            System.Collections.IEnumerator search = SatellitesCollection.FindMore("a", r => found = r);
+            System.Collections.IEnumerator search = SatellitesCollection.FindMore("v", r => found = r);
             Assert.True(search.MoveNext());
             Assert.True(SatellitesCollection.IsSearching());
             Assert.False(search.MoveNext());
             Assert.False(SatellitesCollection.IsSearching());
             Assert.True(SatellitesCollection.IsSearchEnded());
-            Assert.Equal(new[] { "ISS (ZARYA)", "VANGUARD 1" }, found.Select(s => s.name));
+            Assert.Equal(new[] { "VANGUARD 1" }, found.Select(s => s.name));
 
             SatellitesCollection.CancelSearch();
             search = SatellitesCollection.FindMore("HST", r => found = r);

@@ -107,12 +107,12 @@ namespace Evrerel.StarWalk
 		}
 
 		/// <summary>
-		/// Up to count satellites whose name holds the text, after the first skip of them, by name.
+		/// Up to count satellites whose name, or a word of it, starts with the text, after the first skip of them, by name.
 		/// </summary>
 		public static List<Satellite> FindSatellites(string text, int skip, int count)
 		{
-			return DB.Query<Satellite>("SELECT * FROM Satellite WHERE name LIKE ? ORDER BY name LIMIT ? OFFSET ?",
-				"%" + text + "%", count, skip);
+			return DB.Query<Satellite>("SELECT * FROM Satellite WHERE name LIKE ? OR name LIKE ? ORDER BY name LIMIT ? OFFSET ?",
+				text + "%", "% " + text + "%", count, skip);
 		}
 
 		public static DSOGalaxyInfo GetDSOGalaxyInfo(int id)

@@ -128,7 +128,7 @@ namespace Evrerel.StarWalk
 			get
 			{
 				if (search == null)
-					search = new List<string> { Title, noradID.ToString() };
+					search = new List<string> { Title, name, noradID.ToString() };
 				return search;
 			}
 		}

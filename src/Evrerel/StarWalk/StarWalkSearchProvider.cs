@@ -757,6 +757,8 @@ namespace Evrerel.StarWalk
 				if (!SpotterSwitcher.On)
 					SkyViewerScript.SetObserverCamera(skyObject, 0f, () => { });
 				
+				// A pick inside a group closes the group too, so the next search starts from the lists.
+				this.SearchView.CloseChild();
 				this.SearchView.Close();
 			}
 			
