@@ -357,5 +357,8 @@ public class SkyViewerScript : MonoBehaviour
 				c.transform.rotation = rot;
 				c.fieldOfView = FieldOfView;
 			}
+		// The observer's camera stands where the viewer is; the others see only directions.
+		if (ObserverCamera != null)
+			ObserverCamera.transform.position = (Vector3)ObserverCameraPosition;
 	}
 }

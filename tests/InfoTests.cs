@@ -137,6 +137,12 @@ public class InfoTests
 		UntilClosed();
 		Assert.False(SkyApp.Panels.IsOpen(PanelType.Info));
 		Assert.False(SkyCore.infoCamera.IsAnimating);
+
+		// The Back key goes the same way; the next info is that of the next object.
+		OpenInfo(venus);
+		Input.PressKey(KeyCode.Escape);
+		UntilClosed();
+		Assert.Equal("Jupiter", Title(OpenInfo(SkyCore.objects.SolarObjectByTag("Jupiter"))));
 		SkyApp.NoExceptions();
 	}
 
@@ -215,6 +221,8 @@ public class InfoTests
 		InteriorView interior = info.GetComponentsInChildren<InteriorView>(true).Single();
 		SpriteText[] labels = interior.GetComponentsInChildren<SpriteText>(true);
 		Assert.Equal(new[] { "Core", "Mantle", "Crust" }, labels.Select(t => t.Text));
+		// The body turned as the interior expects it, seen from the camera where the viewer stands: the labels show.
+		Assert.All(labels, t => Assert.Equal(1, t.color.a));
 		Button label = labels[1].GetComponentInChildren<Button>();
 		label.OnButtonClick(label);
 		SkyApp.Steps(30);

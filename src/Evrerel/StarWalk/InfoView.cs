@@ -1045,8 +1045,9 @@ namespace Evrerel.StarWalk
 
         private void BackHandler()
         {
-            // Back first dismisses the big gallery if it is showing, and closes the whole panel
-            // only when the gallery is not showing.
+            // Back first dismisses the big gallery if it is showing; otherwise it acts as the page's
+            // own Back button, which leaves the section and the object and closes the panel after
+            // the last one.
             if (bigGalleryView != null && bigGalleryView.gameObject.activeSelf)
             {
                 HideBigGallery();
@@ -1054,7 +1055,7 @@ namespace Evrerel.StarWalk
             }
             else
             {
-                Opened = false;    
+                backButton.OnButtonClick(backButton);
             }
         }
 
