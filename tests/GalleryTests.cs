@@ -61,7 +61,7 @@ public class GalleryTests
 			Assert.Contains(Cdn + "olympus/160x90", server.Requests);
 
 			// A thumbnail tapped: the picture opens large, at the screen's size.
-			thumb.OnClick(Vector2.zero);
+			Ui.Tap(Ui.ScreenPoint(thumb));
 			BigGalleryView big = info.Find("BigGallery").GetComponent<BigGalleryView>();
 			Assert.True(big.gameObject.activeSelf);
 			RunUntil(() => big.Picture.material.mainTexture != null && big.Picture.material.mainTexture.width == 1280);

@@ -254,14 +254,18 @@ public class HudTests
 		Hud.Steps(2);
 		var picker = Hud.Find<TimePicker>("Interface/TimePicker");
 		var spinner = Hud.Find<Spinner>("Interface/TimeSpinner");
-		picker.selectedMode = mode;
 		if (satellite)
 		{
 			string category = SatellitesCollection.priorityCategories[0];
 			SatellitesCollection.LoadCategory(category, false, false);
 			SkyCore.skyViewer.SetObserverCamera(SatellitesCollection.FindCategory(category).satellites.First(), 0);
 		}
+		// The clock opens the fields, and the field tapped is the mode.
+		Hud.Tap(picker.GetChild<Button>("clock"));
+		Hud.Steps(2);
+		Hud.Tap(picker.GetChild<Button>(new[] { "year", "month", "day", "hour", "minute" }[mode]));
 		Hud.Steps(1);
+		Assert.Equal(mode, picker.GetSelectedMode());
 
 		double step = new[] { 365.0, 30.0, 1.0, 1.0 / 24.0, 1.0 / 1440.0 }[mode] / spinner.discretization;
 		double from = satellite ? SkyCore.NowJD - 7 : 1356538.5, to = satellite ? SkyCore.NowJD + 7 : 3912514.5;
@@ -514,6 +518,13 @@ public class HudTests
 		Hud.Steps(30);
 		Assert.Equal(jd - 1, live.JD);
 		Assert.Equal(-1f, roll.scrollPosition, 3);
+		// In portrait too, a moon tapped turns the roll to its day.
+		Screen.width = 720;
+		Screen.height = 1280;
+		Hud.Steps(2);
+		Hud.Tap(roll.GetItem(1));
+		Hud.Steps(30);
+		Assert.Equal(0f, roll.scrollPosition, 3);
 
 		// Back closes it.
 		Hud.Tap(live.transform.Find("bar/BackButton").GetComponent<Button>());

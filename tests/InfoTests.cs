@@ -73,8 +73,7 @@ public class InfoTests
 		TextList myth = info.Find("PanelSlider/MainView/MythList").GetComponent<TextList>();
 		Assert.StartsWith("The Romans named", myth.ContentText.Text);
 		Assert.Equal("\nRead more", myth.CopyrightText.Text);
-		Button more = myth.CopyrightText.transform.Find("Button").GetComponent<Button>();
-		more.OnButtonClick(more);
+		Ui.Tap(Ui.ScreenPoint(myth.CopyrightText.transform.Find("Button").GetComponent<Button>()));
 		Assert.Contains("https://en.wikipedia.org/wiki/Mars_(mythology)", Application.OpenedURLs);
 
 		Section(info, "Wiki");

@@ -83,6 +83,12 @@ public class LocationTests
 
 		Assert.True(SkyApp.Panels.IsOpen(PanelType.AlertOk));
 		Assert.Same(before, SkyCore.navigator.GetObserver().CurrentLocation);
+
+		// Its OK answers it, and the city under it is not chosen.
+		Ui.Tap(Ui.ScreenPoint(SkyApp.Panels.GetPanel(PanelType.AlertOk).GetChild<Button>("ButtonOk", false)));
+		SkyApp.Steps(30);
+		Assert.False(SkyApp.Panels.IsOpen(PanelType.AlertOk));
+		Assert.Same(before, SkyCore.navigator.GetObserver().CurrentLocation);
 	}
 
 	[Fact]

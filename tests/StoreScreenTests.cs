@@ -3,6 +3,8 @@
 using System;
 using System.IO;
 using Evrerel.Interface;
+using Evrerel.Interface.Menu;
+using Evrerel.StarWalk;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +23,19 @@ public class StoreScreenTests
 		return store;
 	}
 
+	/// <summary>The store panel opened in the app, as the menu's Store row opens it, over the faded HUD.</summary>
+	static StoreView OpenInApp()
+	{
+		States.isInfoMode = false;
+		PlayerPrefs.SetInt("shouldShowTutorial", 0);
+		Program.StartFirstScene();
+		Player.Run(10);
+		Hud.Menu(null);
+		((IMenuController)SkyCore.interfaceScript).PerformAction("OpenStore", null);
+		Hud.Steps(45);
+		return (StoreView)SkyApp.Panels.GetPanel(PanelType.Store);
+	}
+
 	static T Named<T>(Component under, string name) where T : Component
 	{
 		return Array.Find(under.GetComponentsInChildren<T>(true), c => c.name == name);
@@ -36,7 +51,7 @@ public class StoreScreenTests
 	{
 		using (StoreTest.Start())
 		{
-			StoreView store = Open();
+			StoreView store = OpenInApp();
 
 			StoreItem dso = Cell(store, "SWStore.DSO");
 			Assert.Equal("$1.49", Named<StoreActionButton>(dso, "storemenuButton_SWStore.DSO").Text);
@@ -50,7 +65,7 @@ public class StoreScreenTests
 			Assert.Equal("$7.99", Named<StoreActionButton>(store, "storemenuButton_banner0_SWStore.Bundle").Text);
 
 			Ui.Tap(Ui.ScreenPoint(dso.transform.Find("Border/StoreItemButton").GetComponent<Control>()));
-			Player.Run(2);
+			Hud.Steps(2);
 
 			Assert.True(store.IsItemOpen);
 			var description = store.GetComponentInChildren<StoreDescriptionView>();
@@ -63,8 +78,22 @@ public class StoreScreenTests
 			Assert.Equal(Path.Combine("Video", "SWStore.DSO.ogv"), movie.Path);
 			Assert.True(movie.IsPlaying);
 
-			Ui.Tap(Ui.ScreenPoint(store.transform.Find("NavigationBar/Back").GetComponent<Control>()));
+			Control back = store.transform.Find("NavigationBar/Back").GetComponent<Control>();
+			Ui.Tap(Ui.ScreenPoint(back));
 			Assert.False(store.IsItemOpen);
+			Assert.True(store.IsOpen());
+
+			// An alert over the list takes its OK, and nothing under it opens.
+			Assert.True(SkyApp.Panels.ShowAlertOk("Title", "Text"));
+			Hud.Steps(30);
+			Hud.Tap(SkyApp.Panels.GetPanel(PanelType.AlertOk).GetChild<Button>("ButtonOk", false));
+			Hud.Steps(30);
+			Assert.False(SkyApp.Panels.IsOpen(PanelType.AlertOk));
+			Assert.False(store.IsItemOpen);
+
+			// From the list, Back leaves the store.
+			Ui.Tap(Ui.ScreenPoint(back));
+			Assert.False(store.IsOpen());
 			Assert.Empty(Player.Exceptions);
 		}
 	}
@@ -107,8 +136,9 @@ public class StoreScreenTests
 			Assert.False(remove.gameObject.activeSelf);
 			Assert.Equal("Install", buy.Text);
 
-			// Opened from elsewhere in the app, Back leaves the store.
-			store.Back();
+			// Opened from elsewhere in the app, the Back key leaves the store.
+			Input.PressKey(KeyCode.Escape);
+			Player.Run(2);
 			Assert.False(store.IsOpen());
 			Assert.Empty(Player.Exceptions);
 		}

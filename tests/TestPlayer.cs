@@ -15,6 +15,8 @@ static class TestPlayer
         Player.Reset(folder);
         Player.LevelLoader = Program.LoadLevel;
         HttpClient.DefaultProxy = LocalServer.Proxy;
+        // As in a new process, the last test's panels no longer listen for the Back key.
+        typeof(Evrerel.Interface.HardwareInputManager).GetField("BackPressed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         return folder;
     }
 }

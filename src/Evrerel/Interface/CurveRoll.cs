@@ -173,7 +173,8 @@ namespace Evrerel.Interface
 		public override void OnEnd()
 		{
 			touching = false;
-			if (speed == 0)
+			// A tap on an item has already set the roll turning to it.
+			if (speed == 0 && !hasTarget)
 			{
 				hasTarget = true;
 				target = Mathf.Round(scrollPosition);

@@ -176,8 +176,9 @@ namespace Evrerel.Interface
 
 		/// <summary>
 		/// The control that takes touches at the screen point: of the active controls with mouse control whose
-		/// rectangle holds the point (and the rectangles of the lists around them), the nearest to the camera (lowest
-		/// z), then the deepest in the tree, then the latest made.
+		/// rectangle holds the point (and the rectangles of the lists around them), inside the panel opened last there
+		/// if any, the nearest to the camera (lowest z, a control standing no further back than those it lies in),
+		/// then the deepest in the tree, then the latest made.
 		/// </summary>
 		public static Control ControlAt(Vector2 screenPoint)
 		{
@@ -185,11 +186,21 @@ namespace Evrerel.Interface
 			float bestZ = 0;
 			int bestDepth = 0;
 			Control.all.RemoveAll(c => c == null);
+			Panel top = null;
 			foreach (Control c in Control.all)
 			{
-				if (!c.mouseControl || !c.isActiveAndEnabled || !c.Contains(screenPoint) || !InsideLists(c, screenPoint))
+				Panel p = c as Panel;
+				if (p != null && p.mouseControl && p.IsOpen() && p.isActiveAndEnabled && p.Contains(screenPoint) && (top == null || p.openOrder > top.openOrder))
+					top = p;
+			}
+			foreach (Control c in Control.all)
+			{
+				if (!c.mouseControl || !c.isActiveAndEnabled || !c.Contains(screenPoint) || !InsideLists(c, screenPoint)
+					|| (top != null && !c.transform.IsChildOf(top.transform)))
 					continue;
 				float z = c.transform.position.z;
+				for (Control p = c.get_parent(); p != null; p = p.get_parent())
+					z = Mathf.Min(z, p.transform.position.z);
 				int depth = Depth(c.transform);
 				if (best == null || z < bestZ - 1e-4f || (Mathf.Abs(z - bestZ) <= 1e-4f && depth >= bestDepth))
 				{

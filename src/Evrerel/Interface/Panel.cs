@@ -42,6 +42,11 @@ namespace Evrerel.Interface
 
 		bool opened;
 		bool closing;
+		static int opens;
+		/// <summary>
+		/// The later a panel was opened, the higher: the panel opened last stands in front of the others.
+		/// </summary>
+		internal int openOrder;
 
 		public IPanelManager Owner { get; set; }
 
@@ -69,6 +74,7 @@ namespace Evrerel.Interface
 		{
 			opened = true;
 			closing = false;
+			openOrder = ++opens;
 		}
 
 		public virtual void DidOpen()

@@ -66,8 +66,15 @@ namespace Evrerel.Interface
 			page.ExternalReloadData();
 		}
 
+		public override void DidOpen()
+		{
+			base.DidOpen();
+			HardwareInputManager.BackPressed += Back;
+		}
+
 		public override void DidClose()
 		{
+			HardwareInputManager.BackPressed -= Back;
 			base.DidClose();
 			openedFromOutside = false;
 		}

@@ -54,6 +54,17 @@ namespace Evrerel.Interface
 			Opened = false;
 		}
 
+		/// <summary>
+		/// The picker takes the touches of its fields, "now" and the clock: they do not reach the sky behind it.
+		/// </summary>
+		public override void OnBegin(Vector2 pos)
+		{
+		}
+
+		public override void OnEnd()
+		{
+		}
+
 		void Click(string id)
 		{
 			if (active && OnButtonClick != null)
