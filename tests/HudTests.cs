@@ -669,8 +669,6 @@ public class HudTests
 		Assert.Same(Panels.GetPanel(PanelType.Menu), Panels.CurrentOpenPanel());
 
 		// An OK alert has no Cancel button.
-		Panels.CloseAll();
-		Hud.Steps(30);
 		Assert.True(Panels.ShowAlertOk("Title", "Text", who => answers.Add(who.name)));
 		Hud.Steps(30);
 		Assert.Null(Panels.GetPanel(PanelType.AlertOk).GetChild<Button>("ButtonCancel", false));
@@ -679,6 +677,8 @@ public class HudTests
 		Assert.Equal(new[] { "ButtonCancel", "ButtonOk" }, answers);
 
 		// The device's Back key closes the panel on top that listens for it.
+		Panels.CloseAll();
+		Hud.Steps(30);
 		((IMenuController)SkyCore.interfaceScript).PerformAction("OpenSkyLive", null);
 		Hud.Steps(30);
 		Assert.True(Panels.IsOpen(PanelType.SkyLive));

@@ -18,9 +18,8 @@ static class SkyApp
 	public static InterfaceScript Start(System.Action prefs = null)
 	{
 		Folder = TestPlayer.Start();
-		// As in a new process: the search lists' shared cache of rows holds none of an earlier test's, and the store,
+		// As in a new process: the store,
 		// info and gallery providers are made anew.
-		((List<GameObject>)typeof(SearchList).GetField("cacheItems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		typeof(StoreProvider).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(InfoProvider).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(GalleryProvider).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

@@ -17,6 +17,8 @@ static class TestPlayer
         HttpClient.DefaultProxy = LocalServer.Proxy;
         // As in a new process, the last test's panels no longer listen for the Back key.
         typeof(Evrerel.Interface.HardwareInputManager).GetField("BackPressed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        // And no search row of the last scene is reused.
+        ((System.Collections.Generic.List<GameObject>)typeof(Evrerel.Interface.SearchList).GetField("cacheItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         return folder;
     }
 }
