@@ -144,6 +144,7 @@ namespace Evrerel.StarWalk
             surface.name = name;
             surface.transform.parent = transform;
             surface.transform.localPosition = Vector3.zero;
+            surface.transform.localRotation = Quaternion.identity;
             surface.gameObject.SetActive(false);
             surfaces[name] = surface;
             surface.Init(solarObject);
