@@ -59,10 +59,10 @@ public class SelectionScript : MonoBehaviour
 			foreach (SkyObject obj in list)
 			{
 				Vector3D p = MathEx.WorldToScreenCenteredPoint(obj.direction, viewer.Rotation, viewer.Tan);
-				if (p.z <= 0 || !IsShown(obj))
+				if (p.z <= 0)
 					continue;
 				double d = Math.Sqrt((p.x - tap.x) * (p.x - tap.x) + (p.y - tap.y) * (p.y - tap.y));
-				if (d < best)
+				if (d < best && IsShown(obj))
 				{
 					best = d;
 					nearest = obj;
