@@ -46,7 +46,7 @@ namespace Evrerel.Space
 		/// </summary>
 		public QuaternionD GetEquatorOrientation(double jd)
 		{
-			double t = Astronomia.Julian.J2000Century(jd), n = (el[6] + el[7] * (jd - 2451545.0)) * MathEx.degToRad;
+			double t = Astronomia.Julian.J2000Century(jd), n = PeriodicArgument(jd);
 			double a = (el[0] + el[1] * t + el[8] * Math.Sin(n)) * MathEx.degToRad;
 			double d = (el[2] + el[3] * t + el[9] * Math.Cos(n)) * MathEx.degToRad;
 			Vector3D pole = AstroConstants.EquatorialToWorld(Math.Cos(d) * Math.Cos(a), Math.Cos(d) * Math.Sin(a), Math.Sin(d));
@@ -60,9 +60,16 @@ namespace Evrerel.Space
 		/// </summary>
 		public QuaternionD GetSpin(double jd)
 		{
-			double n = (el[6] + el[7] * (jd - 2451545.0)) * MathEx.degToRad;
-			double w = el[4] + el[5] * (jd - 2451545.0) + el[10] * Math.Sin(n);
+			double w = el[4] + el[5] * (jd - AstroConstants.J2000) + el[10] * Math.Sin(PeriodicArgument(jd));
 			return QuaternionD.AngleAxis(-MathEx.Remainder(w, 360) * MathEx.degToRad, Vector3D.up);
+		}
+
+		/// <summary>
+		/// The main periodic term's argument N, radians.
+		/// </summary>
+		double PeriodicArgument(double jd)
+		{
+			return (el[6] + el[7] * (jd - AstroConstants.J2000)) * MathEx.degToRad;
 		}
 
 		/// <summary>
