@@ -259,11 +259,27 @@ public class SearchTests
 		SkyApp.Steps(20);
 		Assert.Equal("Vega", SkyCore.selection.GetSelectedObject.Title);
 
-		SkyApp.Click("Interface/SearchButton");
+		// The search opens again on the lists, not on Lyra's children.
+		Ui.Tap(Ui.ScreenPoint(GameObject.Find("Interface/SearchButton").GetComponent<Control>()));
 		SkyApp.Steps(20);
-		Type(view, "Betel");
 		Assert.True(common.gameObject.activeSelf);
+		Assert.False(child.gameObject.activeSelf);
+		Assert.Contains("Orion", Rows(common).Keys);
+		Type(view, "Betel");
 		Assert.Equal(new[] { "Betelgeuse", "Load more" }, Rows(common).Keys.OrderBy(k => k));
+
+		// A pick of a typed result that is a group leaves no group open: the next text lists its own matches.
+		SkyApp.Tap(view.transform, "EditBar/BackButton");
+		Type(view, "orion");
+		Ui.Tap(Ui.ScreenPoint(Rows(common)["Orion"]));
+		SkyApp.Steps(20);
+		Assert.Equal("Orion", SkyCore.selection.GetSelectedObject.Title);
+		Ui.Tap(Ui.ScreenPoint(GameObject.Find("Interface/SearchButton").GetComponent<Control>()));
+		SkyApp.Steps(20);
+		SkyApp.Tap(view.transform, "EditBar/BackButton");
+		Type(view, "veg");
+		Assert.Equal(new[] { "Load more", "Vega" }, Rows(common).Keys.OrderBy(k => k));
+		SkyApp.NoExceptions();
 	}
 
 	[Fact]

@@ -758,7 +758,8 @@ namespace Evrerel.StarWalk
 					SkyViewerScript.SetObserverCamera(skyObject, 0f, () => { });
 				
 				// A pick inside a group closes the group too, so the next search starts from the lists.
-				this.SearchView.CloseChild();
+				if (CurrentGroup >= 0)
+					this.SearchView.CloseChild();
 				this.SearchView.Close();
 			}
 			
