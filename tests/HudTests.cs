@@ -18,10 +18,7 @@ static class Hud
 	public static InterfaceScript Start(bool firstRun = false, Action device = null)
 	{
 		TestPlayer.Start();
-		// The state a new process starts with (statics outlive a test): the view, sharing, the store and billing.
-		States.isInfoMode = false;
-		States.infoFade = 1;
-		SolarScript.infoFade = 1;
+		// The state a new process starts with (statics outlive a test): sharing, the store and billing.
 		typeof(Sharing).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		typeof(StoreProvider).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		Billing.Reset();

@@ -260,7 +260,7 @@ public class SearchTests
 		Assert.Equal("Vega", SkyCore.selection.GetSelectedObject.Title);
 
 		// The search opens again on the lists, not on Lyra's children.
-		Ui.Tap(Ui.ScreenPoint(GameObject.Find("Interface/SearchButton").GetComponent<Control>()));
+		Hud.Tap(Hud.Find<Button>("Interface/SearchButton"));
 		SkyApp.Steps(20);
 		Assert.True(common.gameObject.activeSelf);
 		Assert.False(child.gameObject.activeSelf);
@@ -274,7 +274,7 @@ public class SearchTests
 		Ui.Tap(Ui.ScreenPoint(Rows(common)["Orion"]));
 		SkyApp.Steps(20);
 		Assert.Equal("Orion", SkyCore.selection.GetSelectedObject.Title);
-		Ui.Tap(Ui.ScreenPoint(GameObject.Find("Interface/SearchButton").GetComponent<Control>()));
+		Hud.Tap(Hud.Find<Button>("Interface/SearchButton"));
 		SkyApp.Steps(20);
 		SkyApp.Tap(view.transform, "EditBar/BackButton");
 		Type(view, "veg");

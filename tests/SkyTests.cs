@@ -14,9 +14,7 @@ public class SkyTests
 	/// <summary>Starts the app into the sky as the example does; it quits at the licence check.</summary>
 	internal static void StartSky()
 	{
-		// The view's state the process starts with, whatever an earlier test left.
-		States.isInfoMode = false;
-		States.infoFade = SolarScript.infoFade = 1;
+		// The info objects of an earlier test are not told of the info mode.
 		InfoProvider.OnInfoModeChanged = null;
 		TestPlayer.Start();
 		Billing.Reset();

@@ -26,7 +26,6 @@ public class StoreScreenTests
 	/// <summary>The store panel opened in the app, as the menu's Store row opens it, over the faded HUD.</summary>
 	static StoreView OpenInApp()
 	{
-		States.isInfoMode = false;
 		PlayerPrefs.SetInt("shouldShowTutorial", 0);
 		Program.StartFirstScene();
 		Player.Run(10);
