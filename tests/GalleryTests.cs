@@ -67,6 +67,37 @@ public class GalleryTests
 			RunUntil(() => big.Picture.material.mainTexture != null && big.Picture.material.mainTexture.width == 1280);
 			Assert.True(File.Exists(Path.Combine(cache, "olympus.jpg")));
 			Assert.Equal("Olympus Mons\nThe tallest volcano\nNASA", big.transform.Find("Title").GetComponent<SpriteText>().Text);
+
+			// A list narrower than a thumbnail shows one a row.
+			list.BorderMax.x = list.size.x - 50;
+			SkyApp.Steps(2);
+			Assert.Equal(2, list.ItemCount(0));
+
+			// A cached picture asked for while the gallery's list is emptied for a refresh: the cached file is given.
+			string given = null;
+			GalleryProvider.Instance.galleryDescription.Clear();
+			GalleryProvider.Instance.DownloadIfRequired("olympus", false, id => given = id);
+			Assert.Equal("olympus", given);
+		}
+		SkyApp.NoExceptions();
+	}
+
+	[Fact]
+	public void TagsWithNoRowsAreAskedForOnceAnOpeningAndGiveNoGallery()
+	{
+		LocalServer server = null;
+		SkyApp.Start(() => { server = StartServer(); server.Put(Server + "tags/", "{\"rows\":[]}"); });
+		using (server)
+		{
+			InfoTests.OpenInfo(SkyCore.objects.SolarObjectByTag("Mars"));
+			RunUntil(() => server.Requests.Contains(Server + "tags/"));
+			for (int i = 0; i < 60; i++)
+			{
+				Player.Step();
+				System.Threading.Thread.Sleep(5);
+			}
+			Assert.Single(server.Requests, r => r == Server + "tags/");
+			Assert.DoesNotContain("Gallery", InfoProvider.Instance.availableItems);
 		}
 		SkyApp.NoExceptions();
 	}

@@ -82,6 +82,18 @@ public class InfoCameraTests
 	}
 
 	[Fact]
+	public void ASelectedStarsSurfaceIsLoadedAndALoadThatBroughtNothingIsAskedForAgain()
+	{
+		SkyApp.Start();
+		SkyCore.selection.SetSelectedObject(SkyCore.objects.map[SkyObjectType.Star][0]);
+		SkyApp.Steps(10);
+		// The star's mesh is not there: each load brings nothing, and the next update asks again.
+		Assert.True(Player.Log.FindAll(l => l.StartsWith("StarSurface LOD")).Count > 1);
+		Assert.False(SkyCore.infoCamera.starSurface.IsReady);
+		SkyApp.NoExceptions();
+	}
+
+	[Fact]
 	public void AFingerTurnsTheObjectAndThePinchAndTheWheelZoomWithinTheLimit()
 	{
 		OpenMoon(out SolarObject moon);

@@ -212,7 +212,8 @@ public class InfoTests
 			PlayerPrefs.SetInt("SWStore.PlanetsUpgrade", (int)StoreItemState.Installed);
 			PlayerPrefs.SetInt("SWStore.PlanetsUpgrade_extracted", 1);
 		});
-		Transform info = OpenInfo(SkyCore.objects.SolarObjectByTag("Mars"));
+		SolarObject mars = SkyCore.objects.SolarObjectByTag("Mars");
+		Transform info = OpenInfo(mars);
 		Press(info, "PanelMenu/MenuScrollView/MenuInterior");
 		SkyApp.Steps(200);
 
@@ -227,6 +228,35 @@ public class InfoTests
 		SkyApp.Steps(30);
 		Assert.Equal("Mars has a crust, a mantle and an iron core.", Text(info, "InteriorList"));
 		Assert.True(info.Find("PanelSlider/MainView/InteriorList").gameObject.activeInHierarchy);
+
+		// The interior shown again: its labels are made anew, not added to the old ones.
+		BaseBody body = SkyCore.solar.GetSolarGameObject(mars.id).BodyObject;
+		body.SurfaceActionFinished(new SurfaceAction("Interior", true));
+		SkyApp.Steps(1);
+		Assert.Equal(3, interior.GetComponentsInChildren<SpriteText>(true).Length);
+		SkyApp.NoExceptions();
+	}
+
+	[Fact]
+	public void AClosedSliderKeepsItsButtonOnScreenWhenTheDeviceTurns()
+	{
+		SkyApp.Start();
+		Transform info = OpenInfo(SkyCore.objects.SolarObjectByTag("Mars"));
+		Section(info, "GenInfo");
+		SkyApp.Steps(20);
+		// The open section tapped again closes the slider, down to its button.
+		Ui.Tap(Ui.ScreenPoint(info.Find("PanelMenu/MenuScrollView/MenuGenInfo").GetComponent<Control>()));
+		SkyApp.Steps(30);
+		Assert.True(info.Find("PanelSlider").GetComponent<Control>().BorderMax.x < 0);
+
+		Screen.width = 720;
+		Screen.height = 1280;
+		SkyApp.Steps(5);
+		Vector2 at = Ui.ScreenPoint(info.Find("PanelSlider/SlideButtonView/SlideButton").GetComponent<Control>());
+		Assert.InRange(at.y, 0, 1280);
+		Ui.Tap(at);
+		SkyApp.Steps(30);
+		Assert.Equal(0, info.Find("PanelSlider").GetComponent<Control>().BorderMin.y);
 		SkyApp.NoExceptions();
 	}
 

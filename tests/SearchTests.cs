@@ -176,6 +176,35 @@ public class SearchTests
 	}
 
 	[Fact]
+	public void ANewSmallBodyOfTheDatabaseJoinsItsGroupOnly()
+	{
+		SearchView view = Open();
+		SearchList common = List(view, "CommonList");
+		SkyApp.Tap(view.transform, "SearchTab/SolarButton");
+		// The small bodies' pack bought: its unlock row goes.
+		StoreEntry pack = (StoreEntry)StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.ExtSS");
+		pack.State = StoreItemState.StoreItemBought;
+		SkyApp.Steps(2);
+		int rows = common.ItemCount(0);
+
+		// Installed, it reads the small bodies again from a database that brings a new comet: it joins the comets only.
+		ObjectsDB.CloseDB();
+		using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(Application.persistentDataPath, "objects.db")))
+			db.Execute("INSERT INTO EllipticalObject (id, name, type, radius, q, e, i, node, peri, perihelionJD) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?)",
+				303, "Tempel 1", 9, 3.0 / 6400, 1.542, 0.5096, 10.474, 68.75, 179.2, 2455665.0);
+		pack.State = StoreItemState.Installed;
+		SkyApp.Steps(2);
+		Assert.Equal(rows, common.ItemCount(0));
+		common.ScrollToItem(0, common.ItemCount(0) - 1, false);
+		SkyApp.Steps(1);
+		Assert.DoesNotContain("Tempel 1", Rows(common).Keys);
+		Ui.Tap(Ui.ScreenPoint(Rows(common)["Comets"]));
+		SkyApp.Steps(20);
+		Assert.Contains("Tempel 1", Rows(List(view, "ChildList")).Keys);
+		SkyApp.NoExceptions();
+	}
+
+	[Fact]
 	public void RowsOfObjectsBelowTheHorizonAreDimmed()
 	{
 		SearchView view = Open();

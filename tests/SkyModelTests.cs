@@ -468,6 +468,16 @@ public class SkyModelTests
             Assert.Equal(0.586, math.GetPosition(halley.perihelionJD).magnitude / Utils.AUInKM, 3);
             Assert.Equal(75.3, math.GetOrbitPeriod() / 365.25, 0.1);
             Assert.Equal(3, ObjectsDB.GetAll<EllipticalObject>().Count(e => e.type != SkyObjectType.Comet));
+
+            // Deep-sky objects are keyed by their id: two of one magnitude are both kept, and found by id.
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(Application.persistentDataPath, "dso.db")))
+            {
+                db.CreateTable<DeepSpaceObject>();
+                db.Insert(new DeepSpaceObject { id = 51, name = "M51", magnitude = 8.4f });
+                db.Insert(new DeepSpaceObject { id = 1, name = "M1", magnitude = 8.4f });
+                Assert.Equal("M1", db.Get<DeepSpaceObject>(1).name);
+                Assert.Equal(2, db.Table<DeepSpaceObject>().Count());
+            }
         }
         finally
         {

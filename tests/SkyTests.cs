@@ -340,6 +340,13 @@ public class SkyTests
 		Assert.True(nebula.infoBody.gameObject.activeSelf);
 		Assert.InRange(nebula.fade, 0.05f, 0.5f);
 		Assert.Equal(1 - nebula.fade, nebula.renderer.material.GetColor("_Color").a, 2);
+
+		// Out of the info view, once the volume has faded out, its render texture is destroyed.
+		RenderTexture volume = nebula.renderTexture;
+		SkyCore.infoCamera.Hide();
+		Frames(200);
+		Assert.False(nebula.infoBody.gameObject.activeSelf);
+		Assert.True(volume == null);
 		Assert.Empty(Player.Exceptions);
 	}
 
@@ -724,6 +731,14 @@ public class SkyTests
 		Frames(5);
 		Assert.False(body.Find("Main").gameObject.activeSelf);
 		Assert.True(body.Find("Interior").gameObject.activeSelf);
+		// Its resources unloaded and loaded again before the first load's answers came: ready, from the second load.
+		InteriorSurface interior = body.Find("Interior").GetComponent<InteriorSurface>();
+		interior.LoadResources();
+		interior.UnloadResources();
+		interior.LoadResources();
+		Frames(30);
+
+		Assert.True(interior.IsReady);
 
 		// Then the atlas: the interior closes (2 s), the globe comes back with the atlas and its detail.
 		InfoProvider.OnInfoModeChanged("Atlas");
@@ -776,8 +791,12 @@ public class SkyTests
 		((StoreEntry)StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.ExtSS")).State = StoreItemState.Installed;
 		States.isNow = false;
 		SkyCore.navigator.JD = (double)new AstroDate(year, month, day) + 0.5;
-		Frames(1);
-		Assert.Equal(active, SkyCore.objects.meteorShowers.Find(m => m.name == shower).visible);
+		Meteor meteor = SkyCore.objects.meteorShowers.Find(m => m.name == shower);
+		LookAt(meteor);
+		Frames(12);
+		Assert.Equal(active, meteor.visible);
+		// An active shower's streaks fly, in January too for one that began in December.
+		Assert.Equal(active, GameObject.Find("Sky/Meteors").GetComponentsInChildren<SimpleMeteorLightScript>().Length > 0);
 	}
 
 	[Fact]

@@ -37,18 +37,19 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material sharedMaterial;
+        /// <summary>A material a part of the mesh; the first is the renderer's material.</summary>
+        public Material[] sharedMaterials = new Material[0];
+
+        public Material sharedMaterial
+        {
+            get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
+            set { if (sharedMaterials.Length > 0) sharedMaterials[0] = value; else sharedMaterials = new[] { value }; }
+        }
 
         public Material material
         {
             get { return sharedMaterial; }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return sharedMaterial == null ? new Material[0] : new[] { sharedMaterial }; }
-            set { sharedMaterial = value.Length > 0 ? value[0] : null; }
         }
 
         public Material[] materials

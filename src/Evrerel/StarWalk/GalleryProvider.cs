@@ -140,14 +140,16 @@ namespace Evrerel.StarWalk {
 		public void UpdateGallery(string objectGalleryName) {
             // clearing previous gallery if any.
             galleryDescription.Clear();
-			// With no tags yet, this call re-runs itself once tags arrive. The handler is never
-			// removed, so every later tag refresh repeats this gallery update, and each empty-tag
-			// call adds another handler.
+			// With no tags yet, this call re-runs itself once, when tags arrive; the handler
+			// removes itself, and tags that come back empty end the update there.
 			if (galleryTags.Count == 0) {
 				// if we don't have tags cached then download them first.
-				galleryTagsUpdated += delegate() {
-					UpdateGallery(objectGalleryName);
+				Action tagsUpdated = null;
+				tagsUpdated = delegate() {
+					galleryTagsUpdated -= tagsUpdated;
+					if (galleryTags.Count > 0) UpdateGallery(objectGalleryName);
 				};
+				galleryTagsUpdated += tagsUpdated;
 				UpdateGalleryTags();
 			} else if (galleryTags.ContainsKey(objectGalleryName)) {
 				// if we have updated tags check that our tag is there and update gallery.
@@ -447,15 +449,15 @@ namespace Evrerel.StarWalk {
 			string imagePathFinal = imagePath(imageIdString, isThumb, false);
 			string imagePathTemp = imagePath(imageIdString, isThumb, true);
 
-			// Computed before the cache check, so an id missing from the current gallery throws
-			// even when the file is already cached.
-			string url = imageUrl(imageId, isThumb);
-			
 			if (File.Exists(imagePathFinal)) {
 				if (complete != null)
 					complete(imageId);
 				return;
 			}
+
+			// Computed after the cache check, so a cached file is returned even while its id is
+			// missing from the current gallery.
+			string url = imageUrl(imageId, isThumb);
 			
 			// if downloaded object then add new delegate.
 			if ( downloadCompleteCallbacks.ContainsKey(imagePathTemp)) {

@@ -147,9 +147,8 @@ namespace Evrerel.StarWalk {
 				return;
 
 			int index = imageIndices[imageId];
-			// Recomputes the per-row count from the current size; it can differ from the layout's
-			// count until OnLayout resets the content.
-			Control ctrl = GetItem(0, index / PicsInRow);
+			// Uses the cached per-row count of the laid-out rows, as GetPicturePos does.
+			Control ctrl = GetItem(0, index / this._picsInRow);
 			
 			if (ctrl != null)
 			{
@@ -189,8 +188,8 @@ namespace Evrerel.StarWalk {
                 if (this.size.x > 0)
                 {
                     // One spacing is added to the width because n pictures need only n-1 gaps,
-                    // e.g. (400+6)/(98+6) gives 3 per row.
-                    return Mathf.FloorToInt((this.size.x + X_SPACE) / (PictureSize.x + X_SPACE));
+                    // e.g. (400+6)/(98+6) gives 3 per row; a row holds at least one.
+                    return Mathf.Max(1, Mathf.FloorToInt((this.size.x + X_SPACE) / (PictureSize.x + X_SPACE)));
                 }
                 else 
                 {

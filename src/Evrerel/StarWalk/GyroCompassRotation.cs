@@ -212,8 +212,9 @@ namespace Evrerel.StarWalk {
             // Heading is yaw minus roll, wrapped into [-180, 180).
             float heading = to180(euler.y-euler.z);
 
-            // The wrapped difference makes 179 to -179 a 2 degree step, not 358.
-            _heading = setValue ? heading : _heading + to180(heading - _heading) * Clamp(2.0 * gyroSpeed);
+            // The wrapped difference makes 179 to -179 a 2 degree step, not 358; the result is
+            // wrapped too.
+            _heading = setValue ? heading : to180(_heading + to180(heading - _heading) * Clamp(2.0 * gyroSpeed));
         }
         #endregion
         #region Rotations

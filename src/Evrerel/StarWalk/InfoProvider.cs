@@ -263,8 +263,9 @@ namespace Evrerel.StarWalk {
 				{
                     if (ShowPanelOnCameraAnimationDone != null) ShowPanelOnCameraAnimationDone();
                     Debug.Log("UpdateCurrentObject: "+_infoMode);
-                    // Uses the same four-character prefix stripping as OnInfoItemOpen.
-                    OnInfoModeChanged(_infoMode == null ? null : _infoMode.Substring(4));                    
+                    // Uses the same four-character prefix stripping as OnInfoItemOpen; the empty mode of the
+                    // object view is passed on as null, as for no mode.
+                    if (OnInfoModeChanged != null) OnInfoModeChanged(string.IsNullOrEmpty(_infoMode) ? null : _infoMode.Substring(4));
 				};
 			}
 			

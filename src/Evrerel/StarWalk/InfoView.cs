@@ -734,12 +734,11 @@ namespace Evrerel.StarWalk
                     slideButtonView.transform.localEulerAngles = new Vector3(0, 0, 0);
                     sliderPanel.DesignSize.x = this.get_size().x - menuPanel.DesignSize.x - BorderOverlay;
 
-                    // The closed and hidden cases share the same rest value here. CloseSlider
-                    // later adds back the slide-button width when it runs.
+                    // As in CloseSlider, a closed slider leaves the slide button's width on screen.
                     if (sliderState == SliderState.HIDDEN || sliderState == SliderState.CLOSE2HIDE || sliderState == SliderState.OPEN2HIDE)
                         sliderPosBegin = sliderPosEnd = -sliderPanel.DesignSize.x;
                     else if (sliderState == SliderState.CLOSED || sliderState == SliderState.HIDE2CLOSE || sliderState == SliderState.OPEN2CLOSE)
-                        sliderPosBegin = sliderPosEnd = -sliderPanel.DesignSize.x;
+                        sliderPosBegin = sliderPosEnd = -sliderPanel.DesignSize.x + slideButtonView.DesignSize.x;
                     else if (sliderState == SliderState.OPENED || sliderState == SliderState.HIDE2OPEN || sliderState == SliderState.CLOSE2OPEN)
                         sliderPosBegin = sliderPosEnd = 0.0f;
 
@@ -789,7 +788,7 @@ namespace Evrerel.StarWalk
                     if (sliderState == SliderState.HIDDEN || sliderState == SliderState.CLOSE2HIDE || sliderState == SliderState.OPEN2HIDE)
                         sliderPosBegin = sliderPosEnd = -sliderPanel.DesignSize.y;
                     else if (sliderState == SliderState.CLOSED || sliderState == SliderState.HIDE2CLOSE || sliderState == SliderState.OPEN2CLOSE)
-                        sliderPosBegin = sliderPosEnd = -sliderPanel.DesignSize.y;
+                        sliderPosBegin = sliderPosEnd = -sliderPanel.DesignSize.y + slideButtonView.DesignSize.y;
                     else if (sliderState == SliderState.OPENED || sliderState == SliderState.HIDE2OPEN || sliderState == SliderState.CLOSE2OPEN)
                         sliderPosBegin = sliderPosEnd = 0.0f;
 
@@ -878,6 +877,10 @@ namespace Evrerel.StarWalk
             if (activeSliderGameObject != null && activeSliderGameObject.GetComponent<ListControl>() != null)
             {
                 clippingPanel.SetActive(true);
+            }
+            else
+            {
+                clippingPanel.SetActive(false);
             }
         }
 

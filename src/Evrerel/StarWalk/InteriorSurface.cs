@@ -35,6 +35,8 @@ namespace Evrerel.StarWalk
         // -1 - Resources was not loaded.
         //  3 - Resources fully loaded.
         private int countLoaded = -1;
+        // Number of the latest load; the callbacks of an earlier one are dropped.
+        private int loadNumber = 0;
 
         private void InitSurfaces()
         {
@@ -212,6 +214,7 @@ namespace Evrerel.StarWalk
             if (countLoaded < 0)
             {
                 countLoaded = 0;
+                int load = ++loadNumber;
                 // Despite the name, this is true only in the OSX editor, where raw data under
                 // "PlanetsUpgrade" is read instead of files in the store directory.
                 bool onGooglePlay = Application.platform == RuntimePlatform.OSXEditor;
@@ -223,10 +226,10 @@ namespace Evrerel.StarWalk
 				
 				LODResourceLoader.MainLoader.EnqueueLoadMeshAsync(Path.Combine(dirPath, Path.Combine("Interiors", solarObject.name+"0")), null, delegate(LODMesh meshRes) 
 				{
-				    // Callbacks that arrive after UnloadResources (countLoaded reset to -1) or
-				    // that carry a failed load are dropped, so the count never reaches 3 from
-				    // stale data.
-				    if (countLoaded < 0 || meshRes == null) return;
+				    // Callbacks that arrive after UnloadResources (countLoaded reset to -1), that
+				    // belong to an earlier load or that carry a failed load are dropped, so the
+				    // count never reaches 3 from stale data.
+				    if (countLoaded < 0 || load != loadNumber || meshRes == null) return;
 
 					mesh1 = meshRes;
 					o1.GetComponent<MeshFilter>().mesh = meshRes.Asset; 
@@ -235,7 +238,7 @@ namespace Evrerel.StarWalk
 				
 				LODResourceLoader.MainLoader.EnqueueLoadMeshAsync(Path.Combine(dirPath, Path.Combine("Interiors", solarObject.name+"1")), null, delegate(LODMesh meshRes) 
 				{
-                    if (countLoaded < 0 || meshRes == null) return;
+                    if (countLoaded < 0 || load != loadNumber || meshRes == null) return;
 
 					mesh2 = meshRes;
 					o2.GetComponent<MeshFilter>().mesh = meshRes.Asset;
@@ -244,7 +247,7 @@ namespace Evrerel.StarWalk
 				
 				LODResourceLoader.MainLoader.LoadTextureAsync(Path.Combine(dirPath, Path.Combine("Interiors/Textures", solarObject.name)), null, delegate(LODTexture textureRes) 
 				{ 
-                    if (countLoaded < 0 || textureRes == null) return;
+                    if (countLoaded < 0 || load != loadNumber || textureRes == null) return;
 					
 					tex1 = textureRes;
 					// Material slot 1 on both meshes, and slot 2 on o1 if it has one, shares the

@@ -62,8 +62,7 @@ namespace Evrerel.StarWalk
 								
 				textWidth = text.GetTextWidth(name);
 
-				// This subscription is never removed in Destroy, and ModeChanged checks line
-				// against null for that reason.
+				// Destroy removes this subscription again.
 				Styles.Instance.OnModeChanged += ModeChanged;
 				ModeChanged();
 				
@@ -79,6 +78,7 @@ namespace Evrerel.StarWalk
 			
 			public void Destroy()
 			{
+				Styles.Instance.OnModeChanged -= ModeChanged;
 				GameObject.Destroy(sprite.gameObject);
 				GameObject.Destroy(line.gameObject);
 				GameObject.Destroy(text.gameObject);
@@ -255,6 +255,8 @@ namespace Evrerel.StarWalk
 					return;
 				}
 
+				// The layers of an interior shown before are replaced, not added to.
+				DestroyInterface();
 				interiorSurface = (body.GetSurface("Interior") as InteriorSurface);
 				if (interiorSurface)
 				{

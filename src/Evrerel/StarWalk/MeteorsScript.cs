@@ -170,8 +170,9 @@ namespace Evrerel.StarWalk
 							(currentYear <= navigator.JD && (currentYearPrevYear + meteor.finishDay + 1) >= navigator.JD);
 					}
 				}
-				// Update lights.
-				UpdateLights(currentYear, ref meteor, isSelected);
+				// Update lights, counted from the start of the year the shower began in: last year for
+				// a shower over New Year that has not begun again this year.
+				UpdateLights(startDay > navigator.JD ? currentYearPrevYear : currentYear, ref meteor, isSelected);
 			}
 		}
 		

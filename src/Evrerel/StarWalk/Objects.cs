@@ -103,8 +103,7 @@ namespace Evrerel.StarWalk
 			BaseSolarObject sunBase = sun == null ? null : sun.baseObject;
 			foreach (EllipticalObject row in ObjectsDB.GetAll<EllipticalObject>())
 			{
-				BaseSolarObject body = new BaseSolarObject(row.type, row.id, row.name, new EllipticalMath(row), sunBase, row.radius * AstroConstants.UnitsInKM);
-				SolarObject obj = new SolarObject(row, body, false);
+				SolarObject obj = new SolarObject(row, sunBase, false);
 				ellipticals.Add(obj);
 				solarObjects.Add(obj);
 			}

@@ -16,7 +16,7 @@ namespace Evrerel.StarWalk {
             HasMissions = planet.hasMissions;
         }
 
-        public SolarObject(EllipticalObject elliptical, BaseSolarObject parent, bool isMoon) : this(elliptical.name, parent, isMoon) { 
+        public SolarObject(EllipticalObject elliptical, BaseSolarObject parent, bool isMoon) : this(elliptical.name, new BaseSolarObject(elliptical.type, elliptical.id, elliptical.name, new Evrerel.Space.SolarSystem.EllipticalMath(elliptical), parent, elliptical.radius * AstroConstants.UnitsInKM), isMoon) { 
             IsSelectable = true;
             HasBump = elliptical.hasBump;
             HasCloud = false;

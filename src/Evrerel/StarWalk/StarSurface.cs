@@ -123,8 +123,10 @@ namespace Evrerel.StarWalk
                                 IsReady = true;
                             }
                         }
-                        // The flag is cleared even when a result is null, so a later call can
-                        // retry.
+                        // A null result takes the wanted LOD back to the current one, and the flag is
+                        // cleared, so a later call can retry.
+                        else
+                            targetLOD = currentLOD;
                         isLoading = false;
                     };
                 loader.EnqueueLoadMeshAndMaterialAsync(shaderName,

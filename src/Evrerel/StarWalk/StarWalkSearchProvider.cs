@@ -304,6 +304,10 @@ namespace Evrerel.StarWalk
 					}
 					
 					FillTabWithObjects(CONSTELLATIONS_TABINDEX);
+					// With the pack bought this tab was still empty, so the constellations filled it
+					// in their call back here.
+					if (this.tabItems[tabIndex].Count > section)
+						break;
 				
 					this.tabItems[tabIndex].Add(new List<int>());
 					AddDeepSpaceObjects(SkyCore.objects.map[SkyObjectType.DeepSpace].Cast<DeepSpaceObject>().Where(x => x.infoType == DeepSpaceObject.InfoType.Tomography), tabIndex, section);
@@ -572,8 +576,6 @@ namespace Evrerel.StarWalk
 			if (this.solarObjectTypeToGroupIndex.Count == 0)
 				return;
 		
-			int tabIndex = SOLAR_TABINDEX;
-		
 			var groups = new Dictionary<SkyObjectType, string>() 
 			{
 				{ SkyObjectType.Dwarf, "dwarfs" },
@@ -609,7 +611,8 @@ namespace Evrerel.StarWalk
 					}
 					else
 					{
-						index = AddSkyObject(item, tabIndex, gi);
+						// As in the first fill, a group's object is its child only, not a row of the tab.
+						index = AddSkyObject(item, -1, gi);
 						indices.Add(index);
 					}
 				}

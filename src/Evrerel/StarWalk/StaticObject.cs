@@ -11,9 +11,11 @@ namespace Evrerel.StarWalk
 		}
 
 		/// <summary>
-		/// Magnitude is the SQLite primary key here, so two rows cannot share a magnitude value.
+		/// The catalogue id is the SQLite primary key, so two rows may share a magnitude value.
 		/// </summary>
-		[PrimaryKey] public override float magnitude { get; set; }
+		[PrimaryKey] public override int id { get; set; }
+
+		public override float magnitude { get; set; }
 
 		public string constellation { get; set; }
 

@@ -126,8 +126,8 @@ namespace Evrerel.StarWalk {
 				showTomography = false;
 			}
 			
-			// Once fully faded, drops every reference so the next info mode entry reloads and
-			// rebuilds from scratch.
+			// Once fully faded, destroys the render texture and drops every reference so the next
+			// info mode entry reloads and rebuilds from scratch.
 			if(!States.isInfoMode && fade == 0 && !showTomography) {
 				lodMaterial = null;
 				lodMesh = null;
@@ -139,6 +139,8 @@ namespace Evrerel.StarWalk {
 				tomographyCamera.mesh = null;
 				tomographyCamera.renderTexture = null;
 				
+				if(renderTexture != null)
+					Destroy(renderTexture);
 				renderTexture = null;
 			}
 		}

@@ -77,8 +77,8 @@ INSERT INTO StarsPair VALUES
 	(5, 62956, 65378), (5, 65378, 67301);
 
 -- objectType: 1 galaxy, 2 globular cluster, 3 open cluster, 4 nebula, 5 planetary nebula (names Mtype<n>).
--- infoType: 0 image only, 1 tomography, 2 globular, 3 galaxy. dimension in degrees; magnitude is the key.
-CREATE TABLE DeepSpaceObject (magnitude REAL PRIMARY KEY, id INTEGER, name TEXT, ra REAL, dec REAL,
+-- infoType: 0 image only, 1 tomography, 2 globular, 3 galaxy. dimension in degrees; the id is the key.
+CREATE TABLE DeepSpaceObject (magnitude REAL, id INTEGER PRIMARY KEY, name TEXT, ra REAL, dec REAL,
 	constellation TEXT, distance REAL, objectType INTEGER, infoType INTEGER, dimension REAL,
 	axisX REAL, axisY REAL, axisZ REAL, angle REAL);
 INSERT INTO DeepSpaceObject VALUES
