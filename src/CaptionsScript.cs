@@ -680,7 +680,7 @@ public class CaptionsScript : Control
             float oLimit = screenSize * ratioLimit;
             if (o > oLimit)
             {
-                float maxO = oLimit - border * PixelScale;
+                float maxO = screenSize / 2 - border * PixelScale - oLimit;
                 float val = o - oLimit;
                 size = 1f - (val / maxO);
             }

@@ -76,6 +76,8 @@ public class DynamicButton : Button
         {
             Caption.TextMaterial = Resources.Load("Materials/TextExperiment") as Material;
             Caption.TextMaterial.SetFloat("_Width", 20f * Caption.PixelScale);
+            // A caption taken before this frame wrote its length to the material replaced here.
+            Caption.TextMaterial.SetFloat("_Length", captionLength);
             captionMaterialSet = true;
         }
 

@@ -78,7 +78,7 @@ public class Localization {
 	{
 		get {
 			if(m_shortDateFormat == null) {
-				m_shortDateFormat = "dd.mm.yyyy";
+				m_shortDateFormat = "dd.MM.yyyy";
 			}
 			return m_shortDateFormat;
 		}

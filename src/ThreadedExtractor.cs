@@ -17,18 +17,26 @@ public class ThreadedExtractor
     }
 
     private bool _isDone;
+    private Exception _error;
     
     public ThreadedExtractor (string srcPath, string dstPath, ExtractMode mode)
     {
         Thread thread = new Thread(new ThreadStart(() =>
                                                    {
-                                                       if (mode == ExtractMode.FolderMode)
-                                                        Zip.ExtractFiles(srcPath, dstPath);
-                                                    else
-                                                        Zip.UnzipFile(srcPath, dstPath);
-                                                       // Set only after a normal return. If Zip throws,
-                                                       // _isDone stays false and the waiting coroutine
-                                                       // never ends.
+                                                       try
+                                                       {
+                                                           if (mode == ExtractMode.FolderMode)
+                                                               Zip.ExtractFiles(srcPath, dstPath);
+                                                           else
+                                                               Zip.UnzipFile(srcPath, dstPath);
+                                                       }
+                                                       catch (Exception e)
+                                                       {
+                                                           _error = e;
+                                                       }
+                                                       // Set after a return or a throw. A Zip failure is
+                                                       // kept and raised on the main thread instead of
+                                                       // onFinish.
                                                        _isDone = true;
                                                    }
                                                   ));
@@ -40,13 +48,15 @@ public class ThreadedExtractor
     /// A hidden GameObject created once and reused as the host for every extraction coroutine.
     /// </summary>
     static MonoBehaviour _instance = null;
+
+    class Host : MonoBehaviour { }
     
     public static void Extract(string srcPath, string dstPath, ExtractMode mode, Action onFinish)
     {
         if (_instance == null)
         {
             GameObject ge = new GameObject ();
-            _instance = ge.AddComponent<MonoBehaviour> ();
+            _instance = ge.AddComponent<Host> ();
             
             ge.name = "Extractor";
             ge.hideFlags = HideFlags.HideInInspector;
@@ -56,12 +66,15 @@ public class ThreadedExtractor
     }
     
     /// <summary>
-    /// onFinish must not be null; it is called with no check once the thread is done.
+    /// onFinish must not be null; it is called with no check once the thread is done, if the
+    /// extraction succeeded. A failed extraction is thrown here, on the main thread, instead.
     /// </summary>
     public static IEnumerator ExtractCoroutine(string srcPath, string dstPath, ExtractMode mode, Action onFinish)
     {
         ThreadedExtractor extractAction = new ThreadedExtractor (srcPath, dstPath, mode);
         yield return _instance.StartCoroutine (extractAction.WaitForComplete ());
+        if (extractAction._error != null)
+            throw extractAction._error;
         onFinish ();
     }
     

@@ -195,12 +195,14 @@ public class Trajectory
                     pos = newpos;
 					sqrObjectEye = Vector3D.SqrDistance(ref pos, ref skyViewer);
                     // When a point goes too far from the eye, the limit is recorded. Going
-                    // backward stops at once, but going forward keeps stepping with the same dt.
+                    // backward stops at once, but going forward searches on with a growing dt,
+                    // unlocked even if it had shrunk, until a nearer point or MaxTimeStep.
                     if (sqrObjectEye > MaxSqrMagnitude)
                     {
                         JDlimit = JDring;
                         if (direction < 0)
                             return;
+                        rel = 0;
                         continue;
                     }
                     break;

@@ -29,7 +29,7 @@ public class ZenithNadir : Control {
 		var up = _navigator.GetObserverUpDirection().normalized;
 		// The zenith uses the observer up direction and the nadir uses its opposite.
 		var center = MathEx.WorldToScreenCenteredPoint(up * (IsZenith ? 1 : -1), _skyViewer.Rotation, _skyViewer.Tan);
-		var pole = _camera.WorldToScreenCenteredPoint(up + point);
+		var pole = _camera.WorldToScreenCenteredPoint(up * (IsZenith ? 1 : -1) + point);
 		// Atan2(x, y) gives the angle from screen up toward the pole, measured clockwise in
 		// degrees.
 		var angle = Mathf.Atan2((float)(pole.x - center.x), (float)(pole.y - center.y)) * Mathf.Rad2Deg;

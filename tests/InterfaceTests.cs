@@ -389,6 +389,27 @@ public class InterfaceTests
 	}
 
 	[Fact]
+	public void DynamicButtonScrollsACaptionGivenBeforeItsFirstFrame()
+	{
+		UiRoot root = Ui.Root();
+		var go = new GameObject("InfoButton");
+		go.transform.parent = root.transform;
+		var caption = new GameObject("Caption").AddComponent<SpriteText>();
+		caption.transform.parent = go.transform;
+		var button = go.AddComponent<DynamicButton>();
+		button.Caption = caption;
+		button.WidthLimit = 300;
+		button.SetAlpha(0, true);
+		button.CaptionText = "Jupiter";
+		Player.Step();
+
+		// The scrolling material knows the caption's length (7 characters of 7).
+		Assert.Equal("Jupiter", caption.Text);
+		Assert.Equal(49f * caption.PixelScale, caption.TextMaterial.GetFloat("_Length"));
+		Assert.Empty(Player.Exceptions);
+	}
+
+	[Fact]
 	public void LoadingCameraShowsOnePixelAUnitAndFillsTheScreen()
 	{
 		TestPlayer.Start();

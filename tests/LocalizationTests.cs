@@ -17,6 +17,8 @@ public class LocalizationTests
         Assert.Equal("Saturn", Localization.Localize("name_Saturn", "name"));
         Assert.Equal("NoSuchKey", Localization.Localize("NoSuchKey"));
         Assert.Equal("NoSuchKey", Localization.Localize("NoSuchKey", "NoSuchTable"));
+        // The short date format gives the day, the month and the year.
+        Assert.Equal("07.03.2024", new System.DateTime(2024, 3, 7, 10, 45, 0).ToString(Localization.shortDateFormat, CultureInfo.InvariantCulture));
     }
 
     [Fact]

@@ -433,8 +433,14 @@ public class SkyTests
 		// Looking up: the zenith mark shows, the nadir's does not.
 		SkyCore.skyViewer.Rotation = QuaternionD.LookRotation(SkyCore.navigator.GetObserverUpDirection(), SkyCore.navigator.GetForwardDirection());
 		Frames(1);
-		foreach (ZenithNadir mark in GameObject.Find("Interface").GetComponentsInChildren<ZenithNadir>(true))
+		ZenithNadir[] marks = GameObject.Find("Interface").GetComponentsInChildren<ZenithNadir>(true);
+		foreach (ZenithNadir mark in marks)
 			Assert.Equal(mark.IsZenith, mark.transform.Find("Sprite").gameObject.activeSelf);
+		// Looking down: the nadir mark's foot points where north, the way to the pole, lies on the screen.
+		SkyCore.skyViewer.Rotation = QuaternionD.LookRotation(-SkyCore.navigator.GetObserverUpDirection(), SkyCore.navigator.GetForwardDirection());
+		Frames(2);
+		Vector3 pole = (Vector3)(QuaternionD.Inverse(SkyCore.skyViewer.Rotation) * SkyCore.navigator.GetForwardDirection());
+		Assert.True(Vector3.Angle(new Vector3(pole.x, pole.y, 0), Array.Find(marks, m => m.IsNadir).transform.Find("Sprite").rotation * -Vector3.up) < 1);
 
 		// The horizon circle is drawn once the atmosphere, the horizon and the water are off.
 		Material horizon = sky.Find("Horizon").GetComponent<Renderer>().material;
@@ -469,6 +475,31 @@ public class SkyTests
 		Assert.Empty(Player.Exceptions);
 	}
 
+	/// <summary>A body just inside the trajectory's distance limit that draws away from the observer, turning ever faster about it.</summary>
+	class Leaving : SkyObject, ITrajectoryObject
+	{
+		int asked;
+		readonly double jd = SkyCore.navigator.JD;
+		public Vector3D TrajectoryPosition(double JD, bool fixParents) { Vector3D s = Vector3D.zero; return TrajectoryPosition(JD, fixParents, ref s); }
+		public Vector3D TrajectoryPosition(double JD, bool fixParents, ref Vector3D shift)
+		{
+			Assert.True(++asked < 100000, "the path asks for its points again and again");
+			double t = JD - jd, r = 4194304 * (0.99 + 0.5 * t);
+			return SkyCore.navigator.GetObserverPosition() + new Vector3D(r * Math.Cos(100 * t * t), r * Math.Sin(100 * t * t), 0);
+		}
+		public Vector3D TrajectoryShift(bool fixParents) { return Vector3D.zero; }
+		public double TrajectoryPeriod(bool fixParents) { return 100; }
+		public double TrajectoryJD() { return jd; }
+	}
+
+	[Fact]
+	public void APathLeavingPastTheDistanceLimitEndsThere()
+	{
+		StartSky();
+		new Trajectory().Show(new Leaving { name = "Leaving" }, false);
+		Assert.True(GameObject.Find("Sky/Trajectory Leaving").activeSelf);
+	}
+
 	[Fact]
 	public void TheSkyIsLabelledAndTheDeepSkyOnlyWhenBought()
 	{
@@ -484,6 +515,11 @@ public class SkyTests
 		Assert.Empty(shown(SkyObjectType.DeepSpace));
 		Caption orion = System.Linq.Enumerable.First(captions.Captions, c => c.Key.name == "Ori").Value;
 		Assert.True(orion.alpha > 0.9f);
+		// Labels fade from 20% of the screen off its centre to nothing at the border, 12 units in.
+		Func<float, float, float> edge = (size, at) => Mathf.Clamp01(1 - (Mathf.Abs(at - size / 2) - 0.2f * size) / (0.3f * size - 12 * captions.PixelScale));
+		Assert.Contains(captions.Captions.Values, c => c.screenPosAlphaMultiplier > 0 && c.screenPosAlphaMultiplier < 1);
+		foreach (Caption c in captions.Captions.Values)
+			Assert.Equal(Mathf.Min(edge(Screen.width, c.center.x), edge(Screen.height, c.center.y)), c.screenPosAlphaMultiplier, 3);
 
 		// With the deep-sky pack, zoomed in on the nebula in Orion, it is labelled too.
 		((StoreEntry)StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.DSO")).State = StoreItemState.Installed;

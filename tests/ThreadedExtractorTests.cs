@@ -53,6 +53,21 @@ public class ThreadedExtractorTests
     }
 
     [Fact]
+    public void AMissingArchiveEndsTheWaitWithItsErrorOnTheMainThreadAndNoFinish()
+    {
+        string folder = TestPlayer.Start();
+        bool finished = false;
+        ThreadedExtractor.Extract(Path.Combine(folder, "none.zip"), Path.Combine(folder, "Pack"), ThreadedExtractor.ExtractMode.FolderMode, () => finished = true);
+        for (int i = 0; i < 200 && Player.Exceptions.Count == 0; i++)
+        {
+            Player.Step();
+            Thread.Sleep(5);
+        }
+        Assert.IsType<FileNotFoundException>(Assert.Single(Player.Exceptions));
+        Assert.False(finished);
+    }
+
+    [Fact]
     public void FileModeWritesTheArchivedFileToTheGivenPath()
     {
         string folder = TestPlayer.Start();

@@ -119,6 +119,12 @@ namespace UnityEngine
         {
             if (type == typeof(Transform))
                 return transform;
+            // As in Unity, a script must be a class of its own: the base MonoBehaviour is refused.
+            if (type == typeof(MonoBehaviour))
+            {
+                Debug.LogError("AddComponent: can't add the base type MonoBehaviour");
+                return null;
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             c.name = name;
