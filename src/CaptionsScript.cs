@@ -103,12 +103,12 @@ public class CaptionsScript : Control
         dsoScript = GameObject.Find("Sky/DeepSpaceObjects").GetComponent<DSOScript>();
         dsoObjects = new List<SkyObject>(SkyCore.objects.map[SkyObjectType.DeepSpace]);
         // Largest dimension first, so the per-frame deep-sky cap keeps the biggest objects.
-        dsoObjects.Sort((x, y) => (int)Mathf.Sign(((DeepSpaceObject)y).dimension - ((DeepSpaceObject)x).dimension));
+        dsoObjects.Sort((x, y) => ((DeepSpaceObject)y).dimension.CompareTo(((DeepSpaceObject)x).dimension));
 
         starObjects = new List<SkyObject>(SkyCore.objects.map[SkyObjectType.Star]);
         // Brightest first, since a lower magnitude is brighter, so the five star labels go to the
         // brightest visible stars.
-        starObjects.Sort((x, y) => (int)Mathf.Sign(((Star)x).magnitude - ((Star)y).magnitude));
+        starObjects.Sort((x, y) => ((Star)x).magnitude.CompareTo(((Star)y).magnitude));
     }
 
     Vector3 ScreenPointFloat(Vector3 obj, Quaternion inverseCamera, float tan, int screenWidth, int screenHeight)
@@ -455,7 +455,7 @@ public class CaptionsScript : Control
         sorted.Sort(delegate(Caption x, Caption y)
             {
                 float q = (x.center.x - y.center.x) * unitOffset.x + (x.center.y - y.center.y) * unitOffset.y;
-                return (int)Mathf.Sign(q);
+                return q.CompareTo(0f);
             });
     }
 

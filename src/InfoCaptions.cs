@@ -97,9 +97,10 @@ public class InfoCaptions : Control
 		for (int i=0; i<sorted.Count; i++) {
 			Vector3 x1 = sorted[i].center;
             float alpha1 = sorted[i].Alpha;
-            // The overlap test uses the current alpha, so fully faded captions neither block nor
-            // get blocked; dstAlpha decides whether an earlier caption hides a later one.
-            if ( alpha1 == 0)
+            // The overlap test uses the current alpha, so fully faded captions block none, and one
+            // that is to stay hidden is not tested; dstAlpha decides whether an earlier caption hides
+            // a later one, so a faded caption that overlaps stays hidden.
+            if ( alpha1 == 0 && sorted[i].dstAlpha == 0)
                     continue;
             Vector2 half_d1 = sorted[i].HalfCaptionArea;
             

@@ -171,11 +171,11 @@ public class InfoPanel : Control
         infoValue[0].Text = FormatTime(rise);
         infoValue[infoValue.Length - 2].Text = FormatTime(set);
         if (infoValue.Length == 4) {
-            infoValue[1].Text = FormatDuration(set - rise);
+            infoValue[1].Text = FormatDuration(rise != 0 ? set - rise : 0);
         }
 
         // Rounds the altitude to one decimal place, so 37.46 becomes 37.5.
-        var angle = (int)(obj.GetMaximalRise(curNavigator) * 10 + 0.5f) / 10.0f;
+        var angle = (float)Math.Floor(obj.GetMaximalRise(curNavigator) * 10 + 0.5f) / 10.0f;
         infoValue[infoValue.Length - 1].Text = angle.ToString() + "°";
 	}
 

@@ -198,6 +198,7 @@ public class InterfaceScript : Control, IMenuController {
 	/// The update interface mark flag.
 	/// </summary>
 	private bool _updateInterface = false;
+	StoreProvider.OnSomethingChangedDelegate onStoreChanged;
 	
 	/// <summary>
 	/// The boolean parameters.
@@ -500,7 +501,7 @@ public class InterfaceScript : Control, IMenuController {
 		galaScript = gala.GetComponent<GalaScript>();
 
 		panelManager.PanelLoaded += HandlePanelLoaded;
-		StoreProvider.OnSomethingChanged += () => _updateInterface = true;
+		StoreProvider.OnSomethingChanged += onStoreChanged = () => _updateInterface = true;
 
 		shareView = ((GameObject) Instantiate(Resources.Load("Prefabs/Interface/ShareView"))).GetComponent<ShareView>();
 		shareView.transform.parent = transform;
@@ -514,7 +515,7 @@ public class InterfaceScript : Control, IMenuController {
 			Share(ShareItemTypes.Activity);
 		};
 		
-		Styles.Instance.OnModeChanged += () => RefreshColors();
+		Styles.Instance.OnModeChanged += RefreshColors;
 		RefreshColors();
 
 		basicControls = new Control[] { spotterButton, searchButton, menuButton, realityButton, timePicker };
@@ -1116,6 +1117,11 @@ public class InterfaceScript : Control, IMenuController {
 	/// </summary>
 	private void OnDestroy() {
 		panelManager.PanelLoaded -= HandlePanelLoaded;
+		// The store, styles and sharing outlive the interface.
+		StoreProvider.ShareFromStoreAction -= ShareFromStore;
+		StoreProvider.OnSomethingChanged -= onStoreChanged;
+		Styles.Instance.OnModeChanged -= RefreshColors;
+		Sharing.Instance.onSharingFinished -= HandleOnSharingFinished;
 	}
 	
 	/// <summary>

@@ -183,7 +183,7 @@ public class ObjectViewer
         double restrictTan1 = Math.Tan(SkyViewerScript.MaxFov / 2f * Math.PI / 180.0);
         double restrictTan2 = Math.Tan(baseFov * Math.PI / 180.0 / 2);
         // Limits zoom-out so that baseFov at this tan cannot go beyond SkyViewerScript.MaxFov.
-        return MathEx.clamp(tan, 1.0, 2.0 * restrictTan1 / restrictTan2);
+        return MathEx.clamp(tan, 1.0, restrictTan1 / restrictTan2);
     }
     public static double ClampedTan(double tan, double min, double max)
     {

@@ -28,8 +28,8 @@ public class ObjectViewerControl : Evrerel.Interface.Control
         base.OnEnable();
 
         // The camera follows the control's enabled state, so a hidden control leaves no camera
-        // rendering.
-        if (targetCamera != null && !targetCamera.gameObject.activeSelf)
+        // rendering; without a target it stays off, as SetObject left it.
+        if (targetCamera != null && targetObject != null && !targetCamera.gameObject.activeSelf)
             targetCamera.gameObject.SetActive(true);
     }
 

@@ -358,6 +358,7 @@ public class Sharing
 				i.targetTexture = renderTexture;
 			}
 			
+			var oldActive = RenderTexture.active;
 			RenderTexture.active = renderTexture;
 			foreach( var i in screenshotCameras )
 			{
@@ -401,6 +402,7 @@ public class Sharing
 			foreach( var i in screenshotCameras )
 				i.targetTexture = oldRenderTextures[ j++ ];
 			
+			RenderTexture.active = oldActive;
 			RenderTexture.ReleaseTemporary( renderTexture );
 			
 			Object.Destroy( screenshotTexture );

@@ -40,10 +40,11 @@ public class SlideView: Control
 		{
 			if (currentSlide != value)
 			{
-				// A direct jump changes content at once and cancels any running slide, with no
-				// animation and no OnSlideOpen call.
+				// A direct jump changes content at once, centred, and cancels any running slide or
+				// drag, with no animation and no OnSlideOpen call.
 				targetSlide = value;
                 currentSlide = targetSlide;
+                scrollPosition = 0;
                 UpdateItem(currentSlide);
                 StopSlideAnimation();
 			}

@@ -114,4 +114,9 @@ public class StaticLine : MonoBehaviour {
 		}
 		meshFilter.mesh = new Mesh();
 	}
+	
+	void OnDestroy() {
+		// The mesh made in Awake goes with the line.
+		Destroy(meshFilter.mesh);
+	}
 }

@@ -91,7 +91,7 @@ public class StoreEntry
 
 	public StoreEntry(IDictionary json)
 	{
-		instanceCounter++; 
+		System.Threading.Interlocked.Increment(ref instanceCounter);
 		inappID = json["inappID"] as string;
 
 		title = json["title"] as string;
@@ -164,7 +164,7 @@ public class StoreEntry
 		string desc = Localization.Localize(inappID + "_detail_desc", "store");
 		if (desc != null)
 		{
-			description = desc;
+			description = desc != inappID + "_detail_desc" ? desc : string.Empty;
 		}
 
 		if (!StoreUtils.IsTablet)
@@ -217,7 +217,7 @@ public class StoreEntry
 
 	public StoreEntry(string _inappID)
 	{
-		instanceCounter++;
+		System.Threading.Interlocked.Increment(ref instanceCounter);
 		title = string.Empty;
 		inappID = _inappID;
 
@@ -232,7 +232,7 @@ public class StoreEntry
 
 	public StoreEntry()
 	{
-		instanceCounter++;
+		System.Threading.Interlocked.Increment(ref instanceCounter);
 	}
 
 	#endregion
@@ -819,7 +819,7 @@ public class StoreEntry
 
 	~StoreEntry()
 	{
-		instanceCounter--;
+		System.Threading.Interlocked.Decrement(ref instanceCounter);
 	}
 
 	#region Path resolver

@@ -36,7 +36,7 @@ public class StoreProvider
 
     public StoreProvider()
     {
-        instanceCounter++;
+        System.Threading.Interlocked.Increment(ref instanceCounter);
     }
 
     /// <summary>
@@ -1049,6 +1049,6 @@ public class StoreProvider
     ~StoreProvider()
     {
         Clear ();
-        instanceCounter--;
+        System.Threading.Interlocked.Decrement(ref instanceCounter);
     }
 }

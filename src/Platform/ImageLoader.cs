@@ -48,6 +48,7 @@ namespace Platform
         {
 			_impl.Destroy( selfIndex );
 			_instancesDict.Remove( selfIndex );
+			pinned.Free();
 		}
 		
 		public static void PrintTextureCounter()
