@@ -283,6 +283,24 @@ public class SearchTests
 	}
 
 	[Fact]
+	public void ListsMadeAfterTheLastOnesWentAreBuilt()
+	{
+		SearchView view = Open();
+		// Fewer results than the tab's rows: the rows let go wait in the cache.
+		Type(view, "or");
+		Input.PressKey(KeyCode.Escape);
+		SkyApp.Steps(20);
+		// The lists go with their view, as with a scene; the next search's lists are made anew.
+		Object.Destroy(view.gameObject);
+		SkyApp.Steps(1);
+		Hud.Tap(Hud.Find<Button>("Interface/SearchButton"));
+		SkyApp.Steps(20);
+		view = GameObject.Find("Interface/SearchView").GetComponent<SearchView>();
+		Assert.Contains("Orion", Rows(List(view, "CommonList")).Keys);
+		SkyApp.NoExceptions();
+	}
+
+	[Fact]
 	public void WithTheSpotterOnAPickedObjectIsSelectedWithoutAFlight()
 	{
 		SearchView view = Open();

@@ -115,7 +115,9 @@ namespace Evrerel.Interface
 			GameObject go;
 			ListItem listItem;
 			// A reused item keeps the prefab and group control it was built with, even if the
-			// provider would now return a different item prefab path for this position.
+			// provider would now return a different item prefab path for this position. Items
+			// destroyed with the list that cached them (as at a scene change) are dropped first.
+			cacheItems.RemoveAll(item => item == null);
 			if (cacheItems.Count > 0)
 			{
 				go = cacheItems[0];
