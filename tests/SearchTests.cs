@@ -282,6 +282,28 @@ public class SearchTests
 		SkyApp.NoExceptions();
 	}
 
+	[Theory]
+	[InlineData(1280, 720)]
+	[InlineData(720, 1280)]
+	public void TextTypedWhileAGroupSlidesBackListsItsResultsUnclipped(int width, int height)
+	{
+		SearchView view = Open(() => { Screen.width = width; Screen.height = height; });
+		SearchList common = List(view, "CommonList");
+		Ui.Tap(Ui.ScreenPoint(Rows(common)["Orion"].Right.transform.Find("Button").GetComponent<Control>()));
+		SkyApp.Steps(20);
+		SkyApp.Tap(view.transform, "NavigationBar/BackButton");
+		// The field is tapped where it has already slid on screen, and the text typed before the slide ends.
+		Control field = view.transform.Find("EditBar/SearchBar/EditField").GetComponent<Control>();
+		Ui.Tap(Ui.ScreenPoint(field) + new Vector2(field.size_in_pixels.x / 2 - 10, 0));
+		Input.TypeText("or");
+		SkyApp.Steps(20);
+		Assert.Equal(new[] { "Load more", "Orion", "Orion Nebula" }, Rows(common).Keys.OrderBy(k => k));
+
+		// The results fill the list's full height, with no tab bar: all of it is shown.
+		Rect shown = view.transform.Find("ListClippingPanel").GetComponent<ClippingPanel>().clippingCamera.pixelRect;
+		Assert.InRange(shown.yMin, 0, Ui.ScreenPoint(common).y - common.size_in_pixels.y / 2 + 0.5f);
+	}
+
 	[Fact]
 	public void ListsMadeAfterTheLastOnesWentAreBuilt()
 	{

@@ -215,10 +215,14 @@ namespace Evrerel.Interface
 			else
 			{
 				childList.SetActive(false);
-				listClippingPanel.BorderMin.y = searchTab.DesignSize.y;
+				// Clipped as the common list is laid out: under the tab bar, or at full height
+				// when text was typed during the slide and the tabs are hidden.
+				listClippingPanel.BorderMin.y = commonList.BorderMin.y;
 				navigationBar.SetActive(false);
-				// Clears the provider's group once the slide back has finished.
+				// Clears the provider's group once the slide back has finished; results typed during
+				// the slide were read while the group was open, so the common list is built again.
 				searchProvider.SetCurrentGroup(-1, 0, 0);
+				ResetContent();
 			}
 		}
     
