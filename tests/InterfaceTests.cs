@@ -321,9 +321,9 @@ public class InterfaceTests
 		var button = Ui.Load<TextButton>("Prefabs/Interface/Buttons/TextButton", root);
 		var icon = button.GetChild<Sprite>("Icon");
 
-		// 16-unit characters are 8 wide: 48 for "Remove", 16 of borders and 16 kept for the icon.
+		// 16-unit characters are 8 wide: 48 for "Remove" and 16 of borders; none kept for the hidden icon.
 		button.Text = "Remove";
-		Assert.Equal(80f, button.Width);
+		Assert.Equal(64f, button.Width);
 		Assert.False(icon.gameObject.activeSelf);
 		button.UnlockMode = UnlockMode.Twitter;
 		Assert.True(icon.gameObject.activeSelf);

@@ -55,13 +55,14 @@ namespace Evrerel {
         }
 
         public override bool HasEnded {
-            get { return _currentTime >= _duration; }
+            // Not before time has passed, so that equal ends (a duration of 0) still get an update.
+            get { return _currentTime > 0 && _currentTime >= _duration; }
         }
 
         protected override void UpdateImpl(float deltaTime) {
             _currentTime += deltaTime;
             // The final update sends exactly x1 so overshooting time never passes the target.
-            _action(HasEnded ? _x1 : Mathf.Lerp(_x0, _x1, _currentTime / _duration));
+            _action(_currentTime >= _duration ? _x1 : Mathf.Lerp(_x0, _x1, _currentTime / _duration));
         }
     }
 

@@ -70,6 +70,8 @@ namespace Evrerel
 			{
 				complete(null);
 			}
+			// The download's data is freed now; a bundle taken from it stays loaded.
+			www.Dispose();
 			
 			yield break;
 		}

@@ -11,7 +11,7 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-    public sealed class WWW : IAwaitable
+    public sealed class WWW : IAwaitable, IDisposable
     {
         static readonly HttpClient client = new HttpClient();
 
@@ -115,6 +115,12 @@ namespace UnityEngine
         }
 
         public AssetBundle assetBundle { get { return done && errorText == null ? new AssetBundle(data) : null; } }
+
+        /// <summary>Lets the downloaded data go; a bundle or texture already taken keeps its own.</summary>
+        public void Dispose()
+        {
+            data = new byte[0];
+        }
 
         static bool ThroughLocalProxy(Uri uri)
         {

@@ -45,6 +45,14 @@ namespace Evrerel.Interface
 			clippingCamera.clearFlags = CameraClearFlags.SolidColor;
 		}
 
+        public override void OnDestroy()
+        {
+            // A DontSave material is not freed with the scene; it goes with its panel.
+            if (m_Material != null)
+                DestroyImmediate(m_Material);
+            base.OnDestroy();
+        }
+
         void OnRenderImage(RenderTexture src, RenderTexture dest) {
             if (material != null) {
                 if (hasVertical) {

@@ -28,7 +28,7 @@ namespace Evrerel.Interface
         private static float BUTTON_FONT_COEF = 0.8f;
         
         private static float MOVIE_BORDER_LEFT_LANDSCAPE_COEF_PHONE = (0.5f - MOVIE_WIDTH_COEF_PHONE) * 2 / 3;
-        private static float MOVIE_BORDER_LEFT_LANDSCAPE_COEF_TABLET = (0.5f - MOVIE_WIDTH_COEF_PHONE) * 2 / 3;
+        private static float MOVIE_BORDER_LEFT_LANDSCAPE_COEF_TABLET = (0.5f - MOVIE_WIDTH_COEF_TABLET) * 2 / 3;
 
         private static float DESCRIPTION_BORDER_RIGHT_LANDSCAPE_COEF_PHONE = MOVIE_BORDER_LEFT_LANDSCAPE_COEF_PHONE;
         private static float DESCRIPTION_BORDER_RIGHT_LANDSCAPE_COEF_TABLET = MOVIE_BORDER_LEFT_LANDSCAPE_COEF_TABLET;

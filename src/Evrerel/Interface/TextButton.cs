@@ -162,7 +162,7 @@ namespace Evrerel.Interface
         public float DesiredWidth
         {
             get {
-                return GetDesiredWidth(Text, HasIcon);
+                return GetDesiredWidth(Text, IsIconActive);
             }
         }
 
