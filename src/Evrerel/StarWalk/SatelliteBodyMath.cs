@@ -37,7 +37,7 @@ namespace Evrerel.StarWalk
             _orbitSize = Vector3D.Distance(ref a, ref b);
         }
 
-        public static QuaternionD J2000EquatorFrameRot = QuaternionD.AngleAxis(-0.4090928022894658, Vector3D.right);
+        public static QuaternionD J2000EquatorFrameRot = QuaternionD.AngleAxis(-AstroConstants.J2000Obliquity, Vector3D.right);
 
         public bool HasRotation() 
         {
