@@ -468,7 +468,7 @@ namespace Evrerel.StarWalk {
                     return (float)(-8.93 + baseMagnitude);
                 case 6: //Neptune
                     double Nd = SkyCore.navigator.JD;
-                    double Nt = (Nd - 2451545) / 36525;
+                    double Nt = (Nd - AstroConstants.J2000) / 36525;
                     // fn and nn are angles in radians built from polynomials in Julian centuries
                     // from JD 2451545; y is a projection of the viewing direction onto them.
                     double fn = 0.01745329238474369 * ((0.000004 * Nt - 0.012998) * Nt + 28.075216);
