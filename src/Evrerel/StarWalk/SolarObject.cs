@@ -342,8 +342,7 @@ namespace Evrerel.StarWalk {
         {
             get
             {
-                bool flag = tag == "Venus" || tag == "Moon";
-                return flag;
+                return tag == "Venus" || tag == "Moon";
             }
         }
 
@@ -513,20 +512,19 @@ namespace Evrerel.StarWalk {
         #region Helpers
 
         public void GetLocalNearFar(out double near, out double farmnear, bool withNeighbors = true) {
-            var trackObject = this;
-            Vector3D trackPosition = trackObject.position;
-            double trackRadius = trackObject.SurfaceRadius;
-            if (withNeighbors && trackObject.baseObject.parent != null) {
+            Vector3D trackPosition = position;
+            double trackRadius = SurfaceRadius;
+            if (withNeighbors && baseObject.parent != null) {
                 // Frames a moon together with its neighbourhood: 59 times its radius, capped at
                 // 560.
-                trackRadius = Math.Min(59 * trackObject.baseObject.Radius, 560);
-                var parentPos = trackObject.baseObject.parent.GetPosition(SkyCore.navigator);
+                trackRadius = Math.Min(59 * baseObject.Radius, 560);
+                var parentPos = baseObject.parent.GetPosition(SkyCore.navigator);
                 double parentDistance = Vector3D.Distance(parentPos, trackPosition);
                 // When the parent is closer than 560, the depth range is centred on the parent and
                 // widened to reach the tracked body.
                 if (parentDistance < 560) {
                     trackPosition = parentPos;
-                    trackRadius = Math.Max(parentDistance, Math.Min(59 * trackObject.baseObject.parent.Radius, 560));
+                    trackRadius = Math.Max(parentDistance, Math.Min(59 * baseObject.parent.Radius, 560));
                 }
             }
             var trackDistance = Vector3D.Distance(trackPosition, SkyCore.skyViewer.ObserverCameraPosition);
