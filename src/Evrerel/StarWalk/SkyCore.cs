@@ -159,8 +159,8 @@ namespace Evrerel.StarWalk
 					continuousJD += Math.Sign(filteredJDstep) * Math.Max(Math.Abs(filteredJDstep), 1.0/3);
 					// This rounds the offset from the current JD to the nearest whole day, so the
 					// time of day stays fixed. For example, an offset of 2.6 gives 3 days.
-					double newJD = Math.Floor(continuousJD - navigator.JD + 0.5);
-					UpdateJD(navigator.JD + newJD);
+					double offset = Math.Floor(continuousJD - navigator.JD + 0.5);
+					UpdateJD(navigator.JD + offset);
 				}
 				else
 				{
@@ -171,8 +171,8 @@ namespace Evrerel.StarWalk
 					continuousJD += Math.Sign(filteredJDstep) * Math.Max(Math.Abs(filteredJDstep), 365.0/3);
 					// This rounds the offset to a whole number of 365-day years. For example, an
 					// offset of 500 days gives 1 year, which is 365 days.
-					double newJD = Math.Floor ((continuousJD - navigator.JD) / 365 + 0.5)*365;
-					UpdateJD (navigator.JD + newJD);
+					double offset = Math.Floor ((continuousJD - navigator.JD) / 365 + 0.5)*365;
+					UpdateJD (navigator.JD + offset);
 				}
 			}
 
@@ -410,13 +410,13 @@ namespace Evrerel.StarWalk
 			
 			double planeFar = skyViewer.Tan;
 			double scale = 1/planeFar;
-			double scaleY = scale*Screen.height/Screen.width;
+			double scaleX = scale*Screen.height/Screen.width;
 			
 			// Projection
 			double far = near/farmnear+1;
 			// The x scale includes height/width so that the scale stays the same in pixels on both
 			// axes.
-			perspective[0]  =  scaleY; perspective[5]  = scale;
+			perspective[0]  =  scaleX; perspective[5]  = scale;
 			perspective[10] = -far;    perspective[11] = -near*far;
 			perspective[14] = -1;      perspective[15] =     0;
 			
