@@ -98,16 +98,15 @@ namespace Evrerel.StarWalk
 
         protected int LODNumber()
         {
-            // This holds a tangent despite its name; it is passed to the pixel size calculation as
-            // the view half-angle tangent.
-            var sinFov = Math.Tan(SkyCore.skyViewer.TargetFov(solarObject)/2 * Mathf.Deg2Rad);
+            // Passed to the pixel size calculation as the view half-angle tangent.
+            var tanFov = Math.Tan(SkyCore.skyViewer.TargetFov(solarObject)/2 * Mathf.Deg2Rad);
             var vpPixels = SkyCore.skyViewer.UniversalHeight;
             // Selected or info-targeted objects always request the highest LOD so it is preloaded
             // before zooming in.
             var pixSize = FeatureAvailability.SupportPreloadSelectedObject && (SkyCore.selection.GetSelectedObject == solarObject ||
                 SkyCore.infoCamera.skyObject == solarObject || SkyCore.infoCamera.prevSkyObject == solarObject) 
                 ? vpPixels / 2 // The maximum LOD
-                : SkyUtils.PixelSizeByRadius(vpPixels, sinFov, solarObject.SurfaceRadius, SkyCore.infoCamera.TargetDistance(solarObject));
+                : SkyUtils.PixelSizeByRadius(vpPixels, tanFov, solarObject.SurfaceRadius, SkyCore.infoCamera.TargetDistance(solarObject));
             // LOD is log2 of the nearest power of two of twice the pixel size, minus 6, clamped to
             // 0..4. For example, 100 px gives 200, which rounds to 256 (log 8), giving LOD 2; a
             // size of 512 px or more gives LOD 4.
