@@ -89,7 +89,7 @@ namespace Evrerel.StarWalk
             double dist1 = Vector3D.Distance(targetPosition, SkyCore.skyViewer.ObserverCameraPosition);
 
             // some magic with deg fov adaption for screen
-            double dfov = SkyCore.skyViewer.FieldOfView * System.Math.PI / 360.0 * System.Math.Max(1.0, (double) Screen.width / (double) Screen.height);
+            double dfov = SkyCore.skyViewer.FieldOfView * System.Math.PI / 360.0 * System.Math.Max(1.0, (double) Screen.width / Screen.height);
             // Sets a depth slice around the satellite, widened by ten surface radii, to keep near
             // and far planes tight on it.
             double dist2 = dist1 * System.Math.Cos(dfov);

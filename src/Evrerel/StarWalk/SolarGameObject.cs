@@ -97,7 +97,7 @@ namespace Evrerel.StarWalk
             // A missing prefab yields null, which callers treat as no body of that kind.
             if (obj == null) return null;
 
-            BaseBody body = (BaseBody)((GameObject)GameObject.Instantiate(obj)).GetComponent<T>();
+            BaseBody body = ((GameObject)GameObject.Instantiate(obj)).GetComponent<T>();
             body.transform.parent = transform;
             body.Init(solarObject);
             // Bodies start inactive; ChangeState decides which one shows.
@@ -110,7 +110,7 @@ namespace Evrerel.StarWalk
         #region Method
         private void Update()
         {
-            transform.localPosition = ((Vector3)solarObject.position);
+            transform.localPosition = solarObject.position;
             if (point != null)
             {
                 var last = IsPoint;
