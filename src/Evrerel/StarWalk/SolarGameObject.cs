@@ -113,7 +113,7 @@ namespace Evrerel.StarWalk
             transform.localPosition = solarObject.position;
             if (point != null)
             {
-                var last = IsPoint;
+                var isPoint = IsPoint;
                 bool isVisible = solarObject.IsVisible;
                 point.IsVisible = isVisible;
                 if (surface != null)
@@ -121,14 +121,14 @@ namespace Evrerel.StarWalk
 
                 // A small object, or one hidden that is not the Sun or Moon and hosts no landing
                 // mission of the camera's object, falls back to the point.
-                if (last || (!isVisible && !isSurfaceAlways && !solarObject.HasLandingMission(SkyCore.infoCamera.skyObject)))
+                if (isPoint || (!isVisible && !isSurfaceAlways && !solarObject.HasLandingMission(SkyCore.infoCamera.skyObject)))
                 {
                     ChangeState(surface, point);
                 }
 
                 // With preloading on, a surface shown as a point still loads while busy and is
                 // freed once no longer busy and faded out.
-                if (FeatureAvailability.SupportPreloadSelectedObject && last && surface != null)
+                if (FeatureAvailability.SupportPreloadSelectedObject && isPoint && surface != null)
                 {
                     if (!surface.IsReady && SkyCore.IsBusy(solarObject))
                     {
@@ -140,7 +140,7 @@ namespace Evrerel.StarWalk
                     }
                 }
 
-                if (!last)
+                if (!isPoint)
                 {
                     if (point.IsVisible && surface != null)
                     {
