@@ -70,8 +70,7 @@ namespace Evrerel.StarWalk
             // the origin.
             for (int i = 0; i < tailLength; i++)
             {
-                Vector3D p = satellite.position;
-                tailPath[i] = p;
+                tailPath[i] = satellite.position;
             }
 
             tail.lineWidth = 0.5f * point.PixelSize;
@@ -87,8 +86,7 @@ namespace Evrerel.StarWalk
                 alpha = 0.0f;
                 for (int i = 0; i < tailLength; i++)
                 {
-                    Vector3D p = satellite.position;
-                    tailPath[i] = p;
+                    tailPath[i] = satellite.position;
                 }
             }
         }

@@ -49,8 +49,7 @@ namespace Evrerel.StarWalk
 			if (b.priorityString == null) {
 				b.UpdateDerivedFields();
 			}
-			int res = string.Compare(a.priorityString, b.priorityString);
-			return res;
+			return string.Compare(a.priorityString, b.priorityString);
 		}
 
 		/// <summary>
