@@ -53,13 +53,13 @@ namespace Evrerel.StarWalk
             this.satellite = satellite;
             name = satellite.tag;
 
-			if ((point))
+			if (point)
 			{
 				point.Init(satellite, transform, hudCamera);
                 point.gameObject.SetActive(true);
 			}
 
-			if ((model))
+			if (model)
 			{
 				model.Init(satellite, transform, hudCamera);
 				model.gameObject.SetActive(false);
