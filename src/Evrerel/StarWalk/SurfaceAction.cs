@@ -26,8 +26,8 @@ namespace Evrerel.StarWalk
             if (obj == null || GetType() != obj.GetType())
                 return false;
 
-            var effect = (SurfaceAction)obj;
-            return SurfaceName == effect.SurfaceName && Open == effect.Open;
+            var action = (SurfaceAction)obj;
+            return SurfaceName == action.SurfaceName && Open == action.Open;
         }
 
         public override int GetHashCode()

@@ -74,7 +74,7 @@ namespace Evrerel.StarWalk {
 			q.Add (action);
 			// List.Sort is not stable, so actions that compare as 0 may swap order on any enqueue.
 			q.Sort (delegate (SurfaceAction x, SurfaceAction y) {
-				return HasMorePriority (x, y);
+				return ComparePriority (x, y);
 			});
 		}
 
@@ -107,7 +107,7 @@ namespace Evrerel.StarWalk {
 		/// <returns>-1,0,1</returns>
 		/// <param name="x">The first SurfaceAction.</param>
 		/// <param name="y">The second SurfaceAction.</param>
-		private int HasMorePriority(SurfaceAction x, SurfaceAction y) {
+		private int ComparePriority(SurfaceAction x, SurfaceAction y) {
 			bool isX_Main = ownerBody.IsMainSurface (x.SurfaceName);
 			bool isY_Main = ownerBody.IsMainSurface (y.SurfaceName);
 			bool x_up = x.Open;
@@ -174,10 +174,10 @@ namespace Evrerel.StarWalk {
 				for (int j = i + 1; j < q.Count; ++j) {
 					if (q[i].SurfaceName == q[j].SurfaceName && q[i].Open != q[j].Open) {
 						
-						BaseSurface surfaceN = ownerBody.GetSurface(q[i].SurfaceName);
+						BaseSurface surface = ownerBody.GetSurface(q[i].SurfaceName);
 						// If the surface is already in the state the later action leaves it in,
 						// both actions cancel out; otherwise only the earlier one is dropped.
-						if (surfaceN.gameObject.activeSelf == q[j].Open) {
+						if (surface.gameObject.activeSelf == q[j].Open) {
 							// at this time these 2 action is useless
 							q.RemoveAt (j);
 							q.RemoveAt (i);
