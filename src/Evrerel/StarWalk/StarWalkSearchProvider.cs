@@ -387,8 +387,7 @@ namespace Evrerel.StarWalk
 		int AddSkyObject(SkyObject obj, int tabIndex, int parentIndex = -1)
 		{
 			BaseSearchProvider.SearchEntry sObject = new StarWalkSearchEntry(obj, false, true, true, parentIndex);
-			int index = this.AddSearchEntry(sObject, tabIndex, 0);
-			return index;
+			return this.AddSearchEntry(sObject, tabIndex, 0);
 		}
 
 		void AddSkyObjects(IEnumerable<SkyObject> objs, int tabIndex, int parentIndex = -1)
@@ -459,13 +458,11 @@ namespace Evrerel.StarWalk
 			// search results, without being attached to any group.
 			if (satellites == null) return;
 			
-			var totalSatellites = satellites;
-			
 			List<int> indices = null;
 			if (categoryIndex >= 0)
 				indices = new List<int>();
 
-			foreach (var satellite in totalSatellites)
+			foreach (var satellite in satellites)
 			{
 				int index = -1;
 				// Satellites are deduplicated by NORAD id across categories and "load more"
@@ -642,8 +639,7 @@ namespace Evrerel.StarWalk
 						// Opening any satellites group other than the main category starts an
 						// async load of that category. The entries are attached when RefreshNeeded
 						// fires.
-						bool categoryTabItem = entry.name != this.mainSatellitesCategoryName;
-						if(categoryTabItem)
+						if(entry.name != this.mainSatellitesCategoryName)
 						{
 							this.SearchView.SetWaitWheelActive(true);
 							SatellitesCollection.RefreshNeeded += SatelliteCollection_RefreshNeeded;
