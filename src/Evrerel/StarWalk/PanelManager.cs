@@ -125,8 +125,8 @@ namespace Evrerel.StarWalk
             if (panels[panelIndex] != null)
                 return panels[panelIndex];
 
-            UnityEngine.Object gameObject = Resources.Load("Prefabs/Interface/" + panelPath[panelIndex]);
-            Panel panel = ((GameObject)Instantiate(gameObject)).GetComponent<Panel>();
+            UnityEngine.Object prefab = Resources.Load("Prefabs/Interface/" + panelPath[panelIndex]);
+            Panel panel = ((GameObject)Instantiate(prefab)).GetComponent<Panel>();
             panel.name = Path.GetFileName(panelPath[panelIndex]);
             panel.gameObject.transform.parent = interfaceScript.gameObject.transform;
             Utils.ChangeStyleRecursively(
