@@ -213,8 +213,7 @@ namespace Evrerel.StarWalk
             if (IsAlertOpened || shiftAnimation.Processing)
                 return false;
 
-            bool cancelIsNotNull = cancelTitle != null;
-            PanelType panelType = cancelIsNotNull ? PanelType.AlertOkCancel : PanelType.AlertOk;
+            PanelType panelType = cancelTitle != null ? PanelType.AlertOkCancel : PanelType.AlertOk;
             int panelIndex = (int)panelType;
 
             if (panels[panelIndex] == null)
