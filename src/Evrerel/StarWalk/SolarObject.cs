@@ -381,19 +381,19 @@ namespace Evrerel.StarWalk {
         public override Texture Icon {
             get {
                 // The @2x variant is picked on screens with a pixel scale of 2 or more.
-                var scale = Utils.PixelScale(1) >= 2 ? "@2x" : string.Empty;
+                var suffix = Utils.PixelScale(1) >= 2 ? "@2x" : string.Empty;
                 if (baseObject.type == SkyObjectType.Planet) {
-                    return Resources.Load("Textures/Interface/Search/Planets/" + baseObject.Name + scale) as Texture;
+                    return Resources.Load("Textures/Interface/Search/Planets/" + baseObject.Name + suffix) as Texture;
                 } else if (baseObject.type == SkyObjectType.Asteroid) {
                     // Falls back to a generic asteroid icon when no named one exists; dwarfs do
                     // the same below.
-                    return (Resources.Load("Textures/Interface/Search/Asteroids/" + baseObject.Name + scale) as Texture) ??
-                           (Resources.Load("Textures/Interface/Search/Asteroids/Asteroid" + scale) as Texture);
+                    return (Resources.Load("Textures/Interface/Search/Asteroids/" + baseObject.Name + suffix) as Texture) ??
+                           (Resources.Load("Textures/Interface/Search/Asteroids/Asteroid" + suffix) as Texture);
                 } else if (baseObject.type == SkyObjectType.Comet) {
-                    return (Resources.Load("Textures/Interface/Search/Other/Comet" + scale) as Texture);
+                    return (Resources.Load("Textures/Interface/Search/Other/Comet" + suffix) as Texture);
                 } else if (baseObject.type == SkyObjectType.Dwarf) {
-                    return (Resources.Load("Textures/Interface/Search/Dwarfs/" + baseObject.Name + scale) as Texture) ??
-                           (Resources.Load("Textures/Interface/Search/Dwarfs/Dwarf" + scale) as Texture);
+                    return (Resources.Load("Textures/Interface/Search/Dwarfs/" + baseObject.Name + suffix) as Texture) ??
+                           (Resources.Load("Textures/Interface/Search/Dwarfs/Dwarf" + suffix) as Texture);
                 }
                 return null;
             }
