@@ -57,7 +57,7 @@ namespace Evrerel.StarWalk
 			if (!IsBought) return;
 
 			// Pixels per degree; the same measure IsVisibleFunc and PixelSize use.
-			float resolution = (float)SkyCore.skyViewer.Height / (float)SkyCore.skyViewer.FieldOfView;
+			float resolution = SkyCore.skyViewer.Height / SkyCore.skyViewer.FieldOfView;
 			int visibleDSOCount = SkyCore.objects.deepSpaceObjects.Count;
 			for (int i = 0; i != visibleDSOCount; ++i)
 			{

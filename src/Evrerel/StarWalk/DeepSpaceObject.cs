@@ -54,12 +54,12 @@ namespace Evrerel.StarWalk
 		/// </summary>
 		public bool IsFastVisible { get { return Vector3D.Dot(SkyCore.skyViewer.ObserverDirection, direction) >= SkyCore.skyViewer.UniversalDot; } }
 		
-		public bool IsVisible { get { return IsVisibleFunc((float)SkyCore.skyViewer.Height / (float)SkyCore.skyViewer.FieldOfView); } }
+		public bool IsVisible { get { return IsVisibleFunc(SkyCore.skyViewer.Height / SkyCore.skyViewer.FieldOfView); } }
         
 		/// <summary>
 		/// Apparent size in pixels: pixels per degree times dimension in degrees.
 		/// </summary>
-		public float PixelSize { get { return (float)SkyCore.skyViewer.Height / (float)SkyCore.skyViewer.FieldOfView * dimension; } }
+		public float PixelSize { get { return SkyCore.skyViewer.Height / SkyCore.skyViewer.FieldOfView * dimension; } }
 
 		public enum InfoType : int
 		{
@@ -73,7 +73,7 @@ namespace Evrerel.StarWalk
 		/// <summary>
 		/// Zooming to this object frames twice its dimension.
 		/// </summary>
-		public override double TargetFov { get { return (double)dimension * 2.0; } }
+		public override double TargetFov { get { return dimension * 2.0; } }
 
 		public string[] GetFactsIdentifiers()
 		{
