@@ -67,7 +67,7 @@ namespace Evrerel.StarWalk {
         /// Wraps an angle into [-180, 180). For example, 270 becomes -90.
         /// </summary>
         public static float to180(float x) {
-            return (float)MathEx.Remainder((double)(x + 180f), 360.0) - 180f;
+            return (float)MathEx.Remainder(x + 180f, 360.0) - 180f;
         }
         #endregion
         #region Public Functions
@@ -268,9 +268,9 @@ namespace Evrerel.StarWalk {
                 return false;
             }
             QuaternionD q3 = QuaternionD.Inverse(QuaternionD.LookRotation(rhs, vector3D3));
-            double num = Math.Pow((double)q3.x, 2.0) + Math.Pow((double)q3.y, 2.0) + Math.Pow((double)q3.z, 2.0) + Math.Pow((double)q3.w, 2.0);
+            double squaredNorm = Math.Pow(q3.x, 2.0) + Math.Pow(q3.y, 2.0) + Math.Pow(q3.z, 2.0) + Math.Pow(q3.w, 2.0);
             // Rejects a rotation whose squared norm is zero or implausibly large.
-            if (num <= 0.0 || num > 10.0) {
+            if (squaredNorm <= 0.0 || squaredNorm > 10.0) {
                 return false;
             }
             ret = (Quaternion)(cameraRotation * q3 * q);
