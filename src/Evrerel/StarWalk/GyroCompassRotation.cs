@@ -123,7 +123,7 @@ namespace Evrerel.StarWalk {
             // example, GyroFilter 4 * 0.025 = 0.1.
             float gyroSpeed = Mathf.Min(Time.deltaTime, 0.025f);
             float screenAngle = AngleByScreen(Screen.orientation);
-            double deltaScreenAngle = MathEx.toPI((-screenAngle + _screenAngleCache) * (Math.PI / 180.0));
+            double deltaScreenAngle = MathEx.toPI((-screenAngle + _screenAngleCache) * MathEx.degToRad);
         
             if (gyroAvailable) {
                 // Gyro processing

@@ -92,7 +92,7 @@ namespace Evrerel.StarWalk
 		
 		float LODCoef()
 		{
-			double slopeFactor = System.Math.Tan(SkyCore.skyViewer.TargetFov(solarObject) / 2 * (System.Math.PI / 180.0));
+			double slopeFactor = System.Math.Tan(SkyCore.skyViewer.TargetFov(solarObject) / 2 * MathEx.degToRad);
 			float hUniversal   = SkyCore.skyViewer.UniversalHeight;
 			float pixelSize    = SkyUtils.PixelSizeByRadius(hUniversal, slopeFactor, solarObject.SurfaceRadius, SkyCore.infoCamera.TargetDistance(solarObject)); 
 			
