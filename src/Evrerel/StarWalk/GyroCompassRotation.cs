@@ -22,7 +22,7 @@ namespace Evrerel.StarWalk {
         private Vector3 _compassRawVector = Vector3.zero;
         private int _compasStarted = 0;
         private float _compassTime = 0;
-        private float _compassTimespan = 0;
+        private float _compassTimestamp = 0;
         private Quaternion _compassOrientation = Quaternion.identity;
         private Vector3 _rotationRate = Vector3.zero;
     
@@ -93,7 +93,7 @@ namespace Evrerel.StarWalk {
         public void Reset() {
             this._orientationChanged = 0;
             this._compasStarted = 0;
-            this._compassTimespan = 0;
+            this._compassTimestamp = 0;
             this._compassRawVector = Vector3.zero;
         }
 
@@ -147,11 +147,11 @@ namespace Evrerel.StarWalk {
                 _gyroOrientation = (setValue || directValue) ? gyroRotation : (Quaternion)QuaternionD.Slerp((QuaternionD)_gyroOrientation, (QuaternionD)gyroRotation, Clamp(GyroFilter * gyroSpeed));
             }
             // Compass Processing
-            float compassDeltaTime = (float)Input.compass.timestamp;
+            float compassTimestamp = (float)Input.compass.timestamp;
             // A new compass sample is detected by a change in timestamp or raw vector. Compass
             // orientation and correction only update on a new sample.
-            if (_compassTimespan != compassDeltaTime || _compassRawVector != Input.compass.rawVector) {
-                _compassTimespan = compassDeltaTime;
+            if (_compassTimestamp != compassTimestamp || _compassRawVector != Input.compass.rawVector) {
+                _compassTimestamp = compassTimestamp;
                 _compassRawVector = Input.compass.rawVector;
                 // Seconds since the previous sample, so compass smoothing scales with the sample
                 // interval. On the first sample _compassTime is 0, so the value is large and Clamp
@@ -194,12 +194,12 @@ namespace Evrerel.StarWalk {
             }
             
             // Only the yaw of the correction is applied, so the gyro keeps pitch and roll.
-            Quaternion targetRotation1 = gyroAvailable ? Quaternion.Euler(Vector3.up * _correction.eulerAngles.y) * _gyroOrientation : _compassOrientation;
+            Quaternion targetRotation = gyroAvailable ? Quaternion.Euler(Vector3.up * _correction.eulerAngles.y) * _gyroOrientation : _compassOrientation;
 
             // here is an offset by magnetic declination! The East Is Least
-            targetRotation1 = Quaternion.Euler(Vector3.up * SkyCore.locationManager.MagneticDeclination) * targetRotation1;
+            targetRotation = Quaternion.Euler(Vector3.up * SkyCore.locationManager.MagneticDeclination) * targetRotation;
 
-            _output = targetRotation1;
+            _output = targetRotation;
 
             // The cached screen angle only advances once the countdown ends, so deltaScreenAngle
             // covers the whole change. For example, Portrait (0) to LandscapeLeft (90) gives -90
@@ -239,35 +239,35 @@ namespace Evrerel.StarWalk {
                 q2 = (QuaternionD)Quaternion.Euler(0f, 0f, 180f);
                 q = (QuaternionD)Quaternion.Euler(0f, 0f, 0f);
             }
-            Vector3D vector3D = (Vector3D)grav;
+            Vector3D gravity = (Vector3D)grav;
             // Turns gravity into the screen frame for the current orientation.
-            vector3D = q2 * vector3D;
+            gravity = q2 * gravity;
 
-            double magnitude = vector3D.magnitude;
-            if (magnitude <= 0.0) {
+            double gravityMagnitude = gravity.magnitude;
+            if (gravityMagnitude <= 0.0) {
                 return false;
             }
 
-            vector3D = vector3D / magnitude;
+            gravity = gravity / gravityMagnitude;
             Vector3 mRav = _compassRawVector;
             if (needToRemapOrientation) {
                 mRav = new Vector3(mRav.y, -mRav.x, mRav.z);
             }
             
-            Vector3D vector3D2 = (Vector3D)mRav;
+            Vector3D field = (Vector3D)mRav;
             // Removes the gravity component from the field, leaving horizontal magnetic north.
-            Vector3D rhs = vector3D2 - Vector3D.Dot(vector3D, vector3D2) * vector3D;
-            double magnitude2 = rhs.magnitude;
-            if (magnitude2 <= 0.0) {
+            Vector3D north = field - Vector3D.Dot(gravity, field) * gravity;
+            double northMagnitude = north.magnitude;
+            if (northMagnitude <= 0.0) {
                 return false;
             }
-            rhs = rhs / magnitude2;
-            Vector3D vector3D3 = -vector3D;
+            north = north / northMagnitude;
+            Vector3D up = -gravity;
             // A parallel pair has no defined look rotation.
-            if (Math.Abs(Vector3D.Dot(rhs, vector3D)) >= 1.0) {
+            if (Math.Abs(Vector3D.Dot(north, gravity)) >= 1.0) {
                 return false;
             }
-            QuaternionD q3 = QuaternionD.Inverse(QuaternionD.LookRotation(rhs, vector3D3));
+            QuaternionD q3 = QuaternionD.Inverse(QuaternionD.LookRotation(north, up));
             double squaredNorm = Math.Pow(q3.x, 2.0) + Math.Pow(q3.y, 2.0) + Math.Pow(q3.z, 2.0) + Math.Pow(q3.w, 2.0);
             // Rejects a rotation whose squared norm is zero or implausibly large.
             if (squaredNorm <= 0.0 || squaredNorm > 10.0) {
