@@ -113,15 +113,15 @@ namespace Evrerel.StarWalk {
                 var shouldBeVisible = constellation == selected ||
                     (constellation == nearest && !isSelectedVisible &&
                      States.isConstellationImageVisible);
-                var isConstellationUnselected = shouldBeVisible &&
+                var isLit = shouldBeVisible &&
                     (constellation == selected || States.isConstellationImageVisible ||
                      !States.isConstellationLinesVisible);
                 // In info mode only the selection is lit, whatever the visibility settings.
                 if (States.isInfoMode) {
-                    isConstellationUnselected = constellation == selected;
+                    isLit = constellation == selected;
                 }
                 var go = kvp.Value;
-                go.UpdateBrightness(isConstellationUnselected ? 1 : 0, imageColor);
+                go.UpdateBrightness(isLit ? 1 : 0, imageColor);
                 // An instance stays active while it is still fading out, and is removed only at
                 // zero brightness.
                 var isVisible = shouldBeVisible || constellation.brightness > 0;
@@ -140,13 +140,13 @@ namespace Evrerel.StarWalk {
                 var shouldBeVisible = constellation == selected ||
                     (constellation == nearest && !isSelectedVisible &&
                      States.isConstellationLinesVisible);
-                var isConstellationUnselected = shouldBeVisible &&
+                var isLit = shouldBeVisible &&
                     (constellation == selected || States.isConstellationLinesVisible);
                 if (States.isInfoMode) {
-                    isConstellationUnselected = constellation == selected;
+                    isLit = constellation == selected;
                 }
                 var go = kvp.Value;
-                go.UpdateBrightness(isConstellationUnselected ? 1 : 0);
+                go.UpdateBrightness(isLit ? 1 : 0);
                 var isVisible = shouldBeVisible || go.alpha > 0;
                 if (go.gameObject.activeSelf != isVisible) {
                     go.gameObject.SetActive(isVisible);
@@ -198,25 +198,25 @@ namespace Evrerel.StarWalk {
             if (constellation == null) {
                 return;
             }
-            ConstellationGameObject maxBrightness = null;
+            ConstellationGameObject litSameModel = null;
             foreach (var kvp in gameObjects) {
-                var go = kvp.Key;
-                if (go == constellation || go.brightness <= 0 ||
-                    go.model != constellation.model) {
+                var other = kvp.Key;
+                if (other == constellation || other.brightness <= 0 ||
+                    other.model != constellation.model) {
                     continue;
                 }
-                maxBrightness = kvp.Value;
+                litSameModel = kvp.Value;
                 break;
             }
-            if (null == maxBrightness) {
+            if (null == litSameModel) {
                 return;
             }
             ConstellationGameObject cgo;
             if (!gameObjects.TryGetValue(constellation, out cgo)) {
                 return;
             }
-            cgo.SetLodMesh(maxBrightness.ImageLodMesh, 1);
-            maxBrightness.SetLodMesh(maxBrightness.ImageLodMesh, 0);
+            cgo.SetLodMesh(litSameModel.ImageLodMesh, 1);
+            litSameModel.SetLodMesh(litSameModel.ImageLodMesh, 0);
 
         }
 
@@ -249,9 +249,9 @@ namespace Evrerel.StarWalk {
                     dir = (Vector3)constellation.direction;
                     cacheDir[constellation] = dir;
                 }
-                float tmp = Vector3.Dot(dir, target);
-                if (tmp > minAngle) {
-                    minAngle = tmp;
+                float dot = Vector3.Dot(dir, target);
+                if (dot > minAngle) {
+                    minAngle = dot;
                     nearest = constellation;
                 }
             }
