@@ -70,8 +70,7 @@ namespace Evrerel.StarWalk
 				double w = 1.5*Math.Max(Screen.width, Screen.height) / Math.Min(Screen.width, Screen.height);
                 // Full angle in degrees that frames the scaled radius at the constellation
                 // distance.
-                double result = 2 * Math.Atan2((w)*RadiusInScene, ConstellationGameObject.MagicDistance) * Mathf.Rad2Deg;
-                return result;
+                return 2 * Math.Atan2((w)*RadiusInScene, ConstellationGameObject.MagicDistance) * Mathf.Rad2Deg;
             }
         }
 
@@ -204,16 +203,15 @@ namespace Evrerel.StarWalk
         {
             get
             {
-                var TargetFov = this.TargetFov;
+                var targetFov = TargetFov;
                 // The minimum is the larger bound: brightness is 1 at TargetFov/1.5 and wider, and
                 // 0 at TargetFov/3 and narrower.
-                var minTargetFov = TargetFov / 1.5;
-                var maxTargetFov = TargetFov / 3;
+                var minTargetFov = targetFov / 1.5;
+                var maxTargetFov = targetFov / 3;
                 double fov = SkyCore.skyViewer.UniversalFieldOfView;
                 // Linear in between, e.g. with TargetFov 60 the range is 20..40, so a 30 degree
                 // fov gives 0.5.
-                var scaleBrightness = Mathf.Clamp01((float)((fov - maxTargetFov) / (minTargetFov - maxTargetFov))); 
-                return scaleBrightness;
+                return Mathf.Clamp01((float)((fov - maxTargetFov) / (minTargetFov - maxTargetFov))); 
             }
         }
     }
