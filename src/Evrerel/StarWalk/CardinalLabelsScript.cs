@@ -20,7 +20,7 @@ namespace Evrerel.StarWalk
 
             skyViewer = SkyCore.skyViewer;
 
-            String[] prefabs = {"North", "East", "South", "West"};
+            String[] directionNames = {"North", "East", "South", "West"};
             String[] labelNames = {Localization.Localize("NORTH_LETTER"), Localization.Localize("EAST_LETTER"),
                                    Localization.Localize("SOUTH_LETTER"), Localization.Localize("WEST_LETTER")};
 
@@ -28,7 +28,7 @@ namespace Evrerel.StarWalk
             for (int i = 0; i != 4; ++i)
             {
                 GameObject obj = Instantiate(prefab) as GameObject;
-                obj.name = "label" + prefabs[i];
+                obj.name = "label" + directionNames[i];
                 obj.transform.parent = gameObject.transform;
                 obj.layer = gameObject.layer;
                 labels[i] = obj.GetComponent<SpriteText>();
@@ -49,7 +49,7 @@ namespace Evrerel.StarWalk
             for (int i = 0; i != 4; ++i)
             {
                 // Rotates the forward direction about the local up axis in 90° steps. The letter
-                // order must match prefabs and labelNames.
+                // order must match directionNames and labelNames.
                 Vector3D point = QuaternionD.AngleAxis(Math.PI / 2 * i, up) * direction + observerPosition;
 
                 Vector3D screen = MathEx.WorldToScreenPoint((point - skyViewer.ObserverCameraPosition).normalized, skyViewer.Rotation, skyViewer.Tan);
