@@ -38,10 +38,10 @@ namespace Evrerel.StarWalk
 			float factRes = (dso.PixelSize - (fadePointColorRate + 1) * dso.MinPixelSize) / dso.MinPixelSize;
 			float brightnessCorrection = Mathf.Clamp01(factRes / fadeColorRate);
 			brightnessCorrection *= bodyOpacity;
-			bool enabled = SkyCore.IsBusy(dso);
+			bool isBusy = SkyCore.IsBusy(dso);
 			// The point fades out as the body fades in; a busy object keeps its point at full
 			// strength before subtraction.
-			float pointBrightness = (enabled ? 1.0f : Mathf.Clamp01((factRes + fadePointColorRate) / fadePointColorRate)) - brightnessCorrection;
+			float pointBrightness = (isBusy ? 1.0f : Mathf.Clamp01((factRes + fadePointColorRate) / fadePointColorRate)) - brightnessCorrection;
 
 			// Above fadeFovRate degrees the image dims. With a field of view of 60 the drop is
 			// (60-40)/40 = 0.5, and it is capped at fadeFovMax, so at least 30% remains.
@@ -66,14 +66,14 @@ namespace Evrerel.StarWalk
 			var type = LODResourceSourceTypes.LocalAssetBundle;
 			var paramsTexture = new LODResourceLoadParams();
 			paramsTexture.LocalAssetBundlePath = texturePath;
-			LODResourceLoader.MainLoader.EnqueueLoadTextureAsyncWithParams(type, paramsTexture, (noteTexture) =>
+			LODResourceLoader.MainLoader.EnqueueLoadTextureAsyncWithParams(type, paramsTexture, (texture) =>
 			{
 				// The first texture to arrive wins; it is ignored if the point is already gone.
-				if (noteTexture != null && lodTexture == null)
+				if (texture != null && lodTexture == null)
 				{
 					if (point != null)
 					{
-						lodTexture = noteTexture;
+						lodTexture = texture;
 						UpdateTextures();
 					}
 				}
@@ -82,13 +82,13 @@ namespace Evrerel.StarWalk
 			var texturePathAlpha = Path.Combine(assetPath, Path.Combine("DSO/Alpha", dso.name));
 			var paramsTextureAlpha = new LODResourceLoadParams();
 			paramsTextureAlpha.LocalAssetBundlePath = texturePathAlpha;
-			LODResourceLoader.MainLoader.EnqueueLoadTextureAsyncWithParams(type, paramsTextureAlpha, (noteTexture) =>
+			LODResourceLoader.MainLoader.EnqueueLoadTextureAsyncWithParams(type, paramsTextureAlpha, (texture) =>
 			{
-				if (noteTexture != null && lodAlphaTexture == null)
+				if (texture != null && lodAlphaTexture == null)
 				{
 					if (point != null)
 					{
-						lodAlphaTexture = noteTexture;
+						lodAlphaTexture = texture;
 						UpdateTextures();
 					}
 				}

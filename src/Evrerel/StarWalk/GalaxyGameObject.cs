@@ -61,16 +61,16 @@ namespace Evrerel.StarWalk
 			var meshPath = Path.Combine(assetPath, Path.Combine("DSO/Mesh", "Galaxy_" + info.type));
 
 			var type = LODResourceSourceTypes.LocalAssetBundle;
-			var paramsHip = new LODResourceLoadParams();
-			paramsHip.LocalAssetBundlePath = meshPath;
-			LODResourceLoader.MainLoader.EnqueueLoadMeshAsyncWithParams(type, paramsHip, (noteMesh) =>
+			var paramsMesh = new LODResourceLoadParams();
+			paramsMesh.LocalAssetBundlePath = meshPath;
+			LODResourceLoader.MainLoader.EnqueueLoadMeshAsyncWithParams(type, paramsMesh, (mesh) =>
 			{
 				// The mesh is applied only if the component still exists when the load finishes.
-				if (noteMesh != null)
+				if (mesh != null)
 				{
 					if (meshFilter != null)
 					{
-						lodMesh = noteMesh;
+						lodMesh = mesh;
 						meshFilter.mesh = lodMesh.Asset;
 						ResourcesLoaded();
 					}

@@ -16,15 +16,15 @@ namespace Evrerel.StarWalk
 			var meshPath = Path.Combine(assetPath, Path.Combine("DSO/Mesh", "Globular_" + info.concentrationIndex));
 
 			var type = LODResourceSourceTypes.LocalAssetBundle;
-			var paramsHip = new LODResourceLoadParams();
-			paramsHip.LocalAssetBundlePath = meshPath;
-			LODResourceLoader.MainLoader.EnqueueLoadMeshAsyncWithParams(type, paramsHip, (noteMesh) =>
+			var paramsMesh = new LODResourceLoadParams();
+			paramsMesh.LocalAssetBundlePath = meshPath;
+			LODResourceLoader.MainLoader.EnqueueLoadMeshAsyncWithParams(type, paramsMesh, (mesh) =>
 			{
-				if (noteMesh != null)
+				if (mesh != null)
 				{
 					if (meshFilter != null)
 					{
-						lodMesh = noteMesh;
+						lodMesh = mesh;
 						meshFilter.mesh = lodMesh.Asset;
 						ResourcesLoaded();
 					}
