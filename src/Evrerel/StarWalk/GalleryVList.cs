@@ -38,8 +38,7 @@ namespace Evrerel.StarWalk {
 		public override int ItemCount(int section)
 		{
             _picsInRow = PicsInRow;
-			int k = (infoProvider.galleryDescription.Count + _picsInRow - 1 ) / _picsInRow;
-			return k;
+			return (infoProvider.galleryDescription.Count + _picsInRow - 1 ) / _picsInRow;
 		}
 		
 		public override Control CreateItem(int section, int index)
@@ -100,7 +99,7 @@ namespace Evrerel.StarWalk {
         {
             // Uses the cached per-row count from ItemCount, not PicsInRow, so it matches the
             // laid-out rows.
-            Control a = GetItem(0, index / this._picsInRow);
+            Control row = GetItem(0, index / this._picsInRow);
             int i = index % this._picsInRow;
 
             float one_size_plus_space = PictureSize.x + X_SPACE;
@@ -119,9 +118,9 @@ namespace Evrerel.StarWalk {
                 // The position is centered on the screen; adding half the screen and subtracting
                 // half the item size gives its corner, then converts to design units before adding
                 // the in-row offset.
-                Vector2 size = a.size_in_pixels;
-                Vector2 position = a.position;
-                Vector2 centerScreen = new Vector2((float)Screen.width, (float)Screen.height) * 0.5f;
+                Vector2 size = row.size_in_pixels;
+                Vector2 position = row.position;
+                Vector2 centerScreen = new Vector2(Screen.width, Screen.height) * 0.5f;
                 return (position + centerScreen - size * 0.5f) / PixelScale + new Vector2(abs_dist_to_items + i * one_size_plus_space + X_SPACE / 2, 0);
         }
 
