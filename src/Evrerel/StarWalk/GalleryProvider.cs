@@ -315,8 +315,7 @@ namespace Evrerel.StarWalk {
                 }
                     
             }
-            string imageUrl = cdnUrl + imageId + "/" + bestSize[0].ToString() + "x" + bestSize[1].ToString();
-			return imageUrl;
+            return cdnUrl + imageId + "/" + bestSize[0].ToString() + "x" + bestSize[1].ToString();
 			
 		}
 		        /// <summary>
