@@ -213,12 +213,12 @@ namespace Evrerel.StarWalk {
         }
         public string InfoButtonCaption{
             get{
-                return ((IInfoObject)(object)SkyCore.selection.GetSelectedObject).Title;
+                return ((IInfoObject)SkyCore.selection.GetSelectedObject).Title;
             }
         }
         public IInfoObject NextInfoObject{
             get{
-                return (IInfoObject)(object)SkyCore.selection.GetSelectedObject;
+                return (IInfoObject)SkyCore.selection.GetSelectedObject;
             }
         }
         public string GetFact(){
@@ -236,7 +236,7 @@ namespace Evrerel.StarWalk {
                 // Picks a random fact by rounding a value in [0, 1] onto the index range. With 4
                 // facts, f * 3 + 0.5 gives 0.5 to 3.5, and truncation yields 0 to 3. The first and
                 // last fact each get half the share of the others.
-                int i = (int)( f * (float)( facts.Count -1 ) + 0.5f );
+                int i = (int)( f * ( facts.Count -1 ) + 0.5f );
                 return facts[i];
             }
             return "FACTS_NOT_AVAILABLE";
@@ -276,8 +276,7 @@ namespace Evrerel.StarWalk {
 			// Takes the current selection only when no object is set. Objects pushed by
 			// AddInfoObject are kept across updates.
 			if (_iObject == null) {
-                SelectionScript sel = SkyCore.selection;
-                _iObject = (IInfoObject)(object)sel.GetSelectedObject;
+                _iObject = (IInfoObject)SkyCore.selection.GetSelectedObject;
 			}
 		}
 
@@ -392,7 +391,7 @@ namespace Evrerel.StarWalk {
 			if (elObj == null)
 				return null;
             
-			return elObj.descriptionURL;;
+			return elObj.descriptionURL;
         }
 				
 		private void UpdateGenInfo(){
@@ -459,12 +458,12 @@ namespace Evrerel.StarWalk {
 			
 			string kind = _iObject.GetFiguresKind();
             
-			string tmp = Path.Combine(Application.streamingAssetsPath, 
+			string figuresPath = Path.Combine(Application.streamingAssetsPath, 
                                       Path.Combine("HTML",
                                       Path.Combine("Info",
                                       "figures_" + kind + ".html")));
 			
-			string figuresBodyAll = Utils.LoadTextFromStreamingAssets(tmp);
+			string figuresBodyAll = Utils.LoadTextFromStreamingAssets(figuresPath);
 				
 			if(figuresBodyAll != null){
 				using (StringReader reader = new StringReader(figuresBodyAll)) {
