@@ -124,9 +124,7 @@ namespace Evrerel.StarWalk
                     // RemoveInfoObject returning false means there is nothing left to go back to,
                     // so the panel closes. Otherwise the panel re-prepares for the previous object
                     // and reappears after the camera move, through ShowPanel.
-                    bool removedinfoobject = !infoProvider.RemoveInfoObject();
-
-                    if (removedinfoobject)
+                    if (!infoProvider.RemoveInfoObject())
                     {
                         Opened = false;
                     }
