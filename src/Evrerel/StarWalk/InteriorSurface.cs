@@ -125,17 +125,17 @@ namespace Evrerel.StarWalk
 			
             Vector3 target = (SkyCore.navigator.Sun.position - this.solarObject.position).normalized;
 			
-            Vector3 observerHeight = (SkyCore.skyViewer.ObserverCameraPosition - this.solarObject.position).normalized;
+            Vector3 observerDirection = (SkyCore.skyViewer.ObserverCameraPosition - this.solarObject.position).normalized;
 			
             // If a light-direction animation is still running, it starts from the current
             // interpolated value, so the light does not jump when show interrupts hide.
             if (posAnim.Processing == true)
             {
-                posAnim.StartAnimation(observerHeight, posAnim.Update(Time.deltaTime), Curve.NonLinear, animationTime / 2);
+                posAnim.StartAnimation(observerDirection, posAnim.Update(Time.deltaTime), Curve.NonLinear, animationTime / 2);
             }
             else
             {
-                posAnim.StartAnimation(observerHeight, target, Curve.NonLinear, animationTime / 2);
+                posAnim.StartAnimation(observerDirection, target, Curve.NonLinear, animationTime / 2);
             }
 						
             rotAnim.OnFinish = delegate()
@@ -215,14 +215,14 @@ namespace Evrerel.StarWalk
             {
                 countLoaded = 0;
                 int load = ++loadNumber;
-                // Despite the name, this is true only in the OSX editor, where raw data under
-                // "PlanetsUpgrade" is read instead of files in the store directory.
-                bool onGooglePlay = Application.platform == RuntimePlatform.OSXEditor;
+                // True only in the OSX editor, where raw data under "PlanetsUpgrade" is read
+                // instead of files in the store directory.
+                bool isEditorMode = Application.platform == RuntimePlatform.OSXEditor;
                 
-				string StorePath = @"SWStore.PlanetsUpgrade";
+				string storePath = @"SWStore.PlanetsUpgrade";
 				string path = "PlanetsUpgrade";
-                string dirPath = onGooglePlay ? path : Path.Combine(StoreEntry.StorageDirName, StorePath);
-                LODResourceSourceTypes sourceType = onGooglePlay ? LODResourceSourceTypes.RawData : LODResourceSourceTypes.File;
+                string dirPath = isEditorMode ? path : Path.Combine(StoreEntry.StorageDirName, storePath);
+                LODResourceSourceTypes sourceType = isEditorMode ? LODResourceSourceTypes.RawData : LODResourceSourceTypes.File;
 				
 				LODResourceLoader.MainLoader.EnqueueLoadMeshAsync(Path.Combine(dirPath, Path.Combine("Interiors", solarObject.name+"0")), null, delegate(LODMesh meshRes) 
 				{
@@ -283,8 +283,8 @@ namespace Evrerel.StarWalk
         {
             // A y rotation of 90 degrees gives an offset of -0.25, so the surface texture moves
             // with the opening half and keeps the same place on the planet.
-            float angle = o2.transform.localRotation.eulerAngles.y / -360.0f;
-            o2.renderer.materials[0].mainTextureOffset = new Vector2(angle, 0);
+            float offset = o2.transform.localRotation.eulerAngles.y / -360.0f;
+            o2.renderer.materials[0].mainTextureOffset = new Vector2(offset, 0);
 
             if(hasEffect == true)
             {
@@ -294,8 +294,8 @@ namespace Evrerel.StarWalk
 				// s: 0.3*10 = 3, and the remainder is 0, which wraps with no visible seam.
 				float dtime      = (float)System.Math.IEEERemainder(timeScale * timeOffset, 1);
 
-                o2.renderer.materials[0].SetTextureOffset("_DetailLTex", new Vector2(angle + dtime, 0));
-                o2.renderer.materials[0].SetTextureOffset("_DetailRTex", new Vector2(angle - dtime, 0));
+                o2.renderer.materials[0].SetTextureOffset("_DetailLTex", new Vector2(offset + dtime, 0));
+                o2.renderer.materials[0].SetTextureOffset("_DetailRTex", new Vector2(offset - dtime, 0));
 
                 o1.renderer.materials[0].SetTextureOffset("_DetailLTex", new Vector2(dtime, 0));
                 o1.renderer.materials[0].SetTextureOffset("_DetailRTex", new Vector2(-dtime, 0));
@@ -305,7 +305,7 @@ namespace Evrerel.StarWalk
 			double cloudsOffset = Time.timeSinceLevelLoad / 20.0d;
 			float cloudsDtime  = (float)System.Math.IEEERemainder(cloudsScale * cloudsOffset, 1);
 
-            o2.renderer.materials[0].SetTextureOffset("_CloudsTex", new Vector2(angle + cloudsDtime, 0));
+            o2.renderer.materials[0].SetTextureOffset("_CloudsTex", new Vector2(offset + cloudsDtime, 0));
             o1.renderer.materials[0].SetTextureOffset("_CloudsTex", new Vector2(cloudsDtime, 0));
 						
 			MeshRenderer[] renderers = gameObject.GetComponentsInChildren<MeshRenderer>(); 

@@ -17,11 +17,11 @@ namespace Evrerel.StarWalk
 		{
 			prefabLoader.LoadingComplete = this.LoadingComplete;
 			
-			bool onGooglePlay = Application.platform == RuntimePlatform.OSXEditor; 
-			string StorePath = @"SWStore.PlanetsUpgrade";
+			bool isEditorMode = Application.platform == RuntimePlatform.OSXEditor; 
+			string storePath = @"SWStore.PlanetsUpgrade";
 			string path = "PlanetsUpgrade";
-            string dirPath = onGooglePlay ? path : Path.Combine(StoreEntry.StorageDirName, StorePath);
-            LODResourceSourceTypes sourceType = onGooglePlay ? LODResourceSourceTypes.RawData : LODResourceSourceTypes.File;
+            string dirPath = isEditorMode ? path : Path.Combine(StoreEntry.StorageDirName, storePath);
+            LODResourceSourceTypes sourceType = isEditorMode ? LODResourceSourceTypes.RawData : LODResourceSourceTypes.File;
 			
 			MissionSolarObject mission = (solarObject as MissionSolarObject);
 			
