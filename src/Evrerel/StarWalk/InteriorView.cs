@@ -134,10 +134,8 @@ namespace Evrerel.StarWalk
 				{
 					Vector2 A = o.LocalPointToScreenCentered(points[i-1]);
 					Vector2 A1 = o.LocalPointToScreenCentered(points[i]);
-					Vector2 P = B;
-					Vector2 P1 = B1;
 					Vector2 intersection = Vector2.zero;
-					if (!Mathfx.LineIntersection(A, A1, P, P1, ref intersection))
+					if (!Mathfx.LineIntersection(A, A1, B, B1, ref intersection))
 						continue;
 					
 					found = true;
@@ -205,10 +203,10 @@ namespace Evrerel.StarWalk
 
 		private void CreateInterface()
 		{
-			IEnumerable<InteriorObject> enumerable = ObjectsDB.GetInteriorObjectsBySolarObject(interiorSurface.solarObject);
+			IEnumerable<InteriorObject> interiorObjects = ObjectsDB.GetInteriorObjectsBySolarObject(interiorSurface.solarObject);
 			int i = 0;
 			maxTextWidth = 0f;
-			foreach (InteriorObject interiorObject in enumerable)
+			foreach (InteriorObject interiorObject in interiorObjects)
 			{
 				// The key is built with a literal "0" before the layer number, so layer 3 gives
 				// "interior_<name>_03".
@@ -236,7 +234,7 @@ namespace Evrerel.StarWalk
 		public void SetProvider(InfoProvider provider)
 		{
 			infoProvider = provider;
-			BaseBody.OnSurfaceChanged += delegate(BaseBody body, string arg2)
+			BaseBody.OnSurfaceChanged += delegate(BaseBody body, string surfaceName)
 			{
 				// Any surface change outside interior mode removes the layers, even if it is for
 				// another body.
@@ -246,7 +244,7 @@ namespace Evrerel.StarWalk
 					return;
 				}
 
-				if (arg2 != "Interior")
+				if (surfaceName != "Interior")
 				{
 					return;
 				}
@@ -292,15 +290,15 @@ namespace Evrerel.StarWalk
 			// offset
 			Vector2 offset = (layers[0].point - B)*100;
 			// visibility
-			Vector3D xx = interiorSurface.InverseTransformPoint(SkyCore.skyViewer.ObserverCamera.transform.position);
-			Vector3D v1 = 	(Vector3D) layers[0].points[0];
+			Vector3D cameraPoint = interiorSurface.InverseTransformPoint(SkyCore.skyViewer.ObserverCamera.transform.position);
+			Vector3D corePoint = 	(Vector3D) layers[0].points[0];
 			// Flattening onto the xz and yz planes splits the camera's offset from the core
 			// direction into two angles. The view counts as aligned only when both are under 0.8
 			// degrees.
-			Vector3D flat1 = xx, flat2 = v1;
+			Vector3D flat1 = cameraPoint, flat2 = corePoint;
 			flat1.y = flat2.y = 0;
 			
-			Vector3D flat3 = xx, flat4 = v1;
+			Vector3D flat3 = cameraPoint, flat4 = corePoint;
 			flat3.x = flat4.x = 0;
 			
 			double angleX = Vector3D.Angle(flat1, flat2);
