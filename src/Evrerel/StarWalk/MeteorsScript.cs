@@ -85,8 +85,7 @@ namespace Evrerel.StarWalk
 		BaseMeteorLightScript CreateMeteorLight(bool isBig)
 		{
 			var meteorLightGO = Instantiate(isBig ? bigMeteorLightPrefab : simpleMeteorLightPrefab) as GameObject;
-			var meteorLight = meteorLightGO.GetComponent<BaseMeteorLightScript>();
-			return meteorLight;
+			return meteorLightGO.GetComponent<BaseMeteorLightScript>();
 		}
 
 		BaseMeteorLightScript GetUnusedMeteorLight(bool isBig)
@@ -118,8 +117,7 @@ namespace Evrerel.StarWalk
 			var queue = isBig ? cachedBigMeteorLights : cachedSimpleMeteorLights;
 			if(queue.Count >= CACHE_MAX_SIZE)
 			{
-				var oldlight = meteorLight.Light;
-				lightToMeteorLight.Remove(oldlight);
+				lightToMeteorLight.Remove(meteorLight.Light);
 				meteorLight.Light = null;
 				meteorLight.transform.parent = null;
 				Destroy(meteorLight.gameObject);
@@ -399,15 +397,15 @@ namespace Evrerel.StarWalk
 
 		bool RemoveLightHandler(Meteor.Light light)
 		{
-			var flag = light.alpha <= 0f;
-			if(flag)
+			var faded = light.alpha <= 0f;
+			if(faded)
 			{
 				// Returns the light to its pool or destroys it when the pool already holds
 				// CACHE_MAX_SIZE; the Meteor.Light object stays paired with its script while
 				// pooled.
 				RecycleMeteorLight(lightToMeteorLight[light]);
 			}
-			return flag;
+			return faded;
 		}
 	}
 }
