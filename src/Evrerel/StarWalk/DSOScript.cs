@@ -58,8 +58,8 @@ namespace Evrerel.StarWalk
 
 			// Pixels per degree; the same measure IsVisibleFunc and PixelSize use.
 			float resolution = SkyCore.skyViewer.Height / SkyCore.skyViewer.FieldOfView;
-			int visibleDSOCount = SkyCore.objects.deepSpaceObjects.Count;
-			for (int i = 0; i != visibleDSOCount; ++i)
+			int dsoCount = SkyCore.objects.deepSpaceObjects.Count;
+			for (int i = 0; i != dsoCount; ++i)
 			{
 				DeepSpaceObject dso = SkyCore.objects.deepSpaceObjects[i];
 				// A busy object stays visible even in info mode or outside the view.
