@@ -185,10 +185,10 @@ namespace Evrerel.StarWalk {
                 if (directValue) {
                     _correction = correction;
                 } else if (_rotationRate.magnitude > RateThreshold || _compasStarted < 100) {
-                    float correctionSpeed = Mathf.Abs(to180(_correction.eulerAngles.y - correction.eulerAngles.y));
+                    float yawGap = Mathf.Abs(to180(_correction.eulerAngles.y - correction.eulerAngles.y));
                     // The step shrinks as the yaw gap grows. A gap of 20 degrees allows at most
                     // 0.05, and at a 0.025 s frame the filter gives 0.5*0.025 = 0.0125.
-                    float lerpValue = Mathf.Min(Clamp(CorrectionFilter * gyroSpeed), 1f / Mathf.Max(1f, correctionSpeed));
+                    float lerpValue = Mathf.Min(Clamp(CorrectionFilter * gyroSpeed), 1f / Mathf.Max(1f, yawGap));
                     _correction = (Quaternion)QuaternionD.Slerp((QuaternionD)_correction, (QuaternionD)correction, lerpValue);
                 }
             }
