@@ -273,8 +273,8 @@ namespace Evrerel.StarWalk {
             });
             GalleryPictureData picData = galleryDescription[imgIndex];
             // find sizes for bigger image.
-            int square = 0;
-            int bestSquare = int.MaxValue;
+            int bestSquare = 0;
+            int lessSquare = int.MaxValue;
             int[] bestSize = null;
             int[] lessSize = null;
             foreach (int[] data in picData.sizes) {
@@ -283,16 +283,16 @@ namespace Evrerel.StarWalk {
                 // calculate the best size.
                 if (Math.Max(data[0],data[1]) <= Math.Max(ImageSize[0], ImageSize[1])) {
                     if (Math.Min(data[0],data[1]) <= Math.Min(ImageSize[0], ImageSize[1])) {
-                        if (size > square) {
+                        if (size > bestSquare) {
                             bestSize = data;
-                            square = size;
+                            bestSquare = size;
                         }
                     }
                 }
                 // find smallest image as res image
-                if (size < bestSquare) {
+                if (size < lessSquare) {
                     lessSize = data;
-                    bestSquare = size;
+                    lessSquare = size;
                 }
             }
             // if we didn't find any response.
