@@ -21,7 +21,7 @@ public class EclipticLine : StaticLine {
 			v = CalcCoords(360d*i/(eclipticPoints+1),0,0);
 			// Converts hours to radians (pi/12) and degrees to radians (pi/180).
 			var p = 0.2617993877991494*v.x;
-			var q = 0.017453292519943295*v.y;
+			var q = MathEx.degToRad*v.y;
             pos[i] = (Vector3)SkyUtils.Polar(p, q) * R;
 		}
 		GenerateMesh(pos);
