@@ -35,7 +35,7 @@ public class BigMeteorLightScript : BaseMeteorLightScript
 
         var lp = light.headPosition;
         // The line is widened more when the head is close to the origin.
-        float lw = LineWidth * (1 + MeteorsScript.BIG_METEOR_TRAJECTORY_STRETCH / (float) lp.magnitude * 40);
+        float lw = LineWidth * (1 + MeteorsScript.BIG_METEOR_TRAJECTORY_STRETCH / lp.magnitude * 40);
         tail.lineWidth = lw;
         point.PixelSize = lw;
         transform.localPosition = lp;

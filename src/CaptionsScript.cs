@@ -121,8 +121,8 @@ public class CaptionsScript : Control
         float halfFov = 2 * tan * p.z;
         if (halfFov <= 0)
             return Vector3.back;
-        return new Vector3((float)(p.x * screenHeight / halfFov + screenWidth / 2),
-            (float)(p.y * screenHeight / halfFov + screenHeight / 2), 1);
+        return new Vector3(p.x * screenHeight / halfFov + screenWidth / 2,
+            p.y * screenHeight / halfFov + screenHeight / 2, 1);
     }
 
     bool CalculateCaptionFloat(SkyObject obj, Vector2 offset, Vector2 leftTop, Vector2 rightBottom, Vector3 forward,
@@ -514,10 +514,10 @@ public class CaptionsScript : Control
 
                 Vector2 caption2HalfSize = sorted[j].HalfCaptionArea;
                 Vector3 diff = (center1 - center2) / PixelScale;
-                float alongUnitOffset = Mathf.Abs(Vector3.Dot(diff, (Vector3)unitOffset));
+                float alongUnitOffset = Mathf.Abs(Vector3.Dot(diff, unitOffset));
                 if (alongUnitOffset > caption1HalfSize.y + caption2HalfSize.y)
                     break;
-                float alongOrthUnitOffset = Mathf.Abs(Vector3.Dot(diff, (Vector3)orthUnitOffset));
+                float alongOrthUnitOffset = Mathf.Abs(Vector3.Dot(diff, orthUnitOffset));
                 if (alongOrthUnitOffset > caption1HalfSize.x + caption2HalfSize.x)
                     continue;
                 if (IsCloser(obj1, obj2))

@@ -544,7 +544,7 @@ public class InfoCameraScript : MonoBehaviour {
       // The 20th power fades the sky dome fast. At infoFade 0.9 it is already about 0.12.
       todSky.infoFade = Mathf.Pow(States.infoFade, 20);
       StarsScript.infoFade = viewer.baseFov >= GalaHidingThreshold
-                               ? (float) 0.6 + States.infoFade*((float) 0.4)
+                               ? 0.6f + States.infoFade*0.4f
                                : States.infoFade;
       SolarScript.infoFade = States.infoFade;
     }
@@ -610,7 +610,7 @@ public class InfoCameraScript : MonoBehaviour {
   private void SetInfoStar() {
     // The star is placed relative to the camera, so it moves with the observer.
     starSurface.transform.position = (Vector3)starSurface.skyObject.position + skyViewer.ObserverCamera.transform.position;
-    starSurface.transform.localScale = (float)starSurface.Size * Vector3.one;
+    starSurface.transform.localScale = starSurface.Size * Vector3.one;
     starSurface.transform.rotation = (Quaternion)(skyViewer.Rotation * QuaternionD.Inverse(viewer.Rotation) * QuaternionD.Inverse(skyViewer.Rotation));
   }
 

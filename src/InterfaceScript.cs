@@ -1764,7 +1764,7 @@ public class InterfaceScript : Control, IMenuController {
 		
 		// Bottom controls sit on top of the visible part of the share view, so they rise with it.
 		foreach (var control in bottomControls)
-			control.BorderMin.y = (float) shareView.VisibleSize;
+			control.BorderMin.y = shareView.VisibleSize;
 		
 		pointerArrow.borderBottomLimit = shareView.VisibleSize;
 		

@@ -20,7 +20,7 @@ public class MoonScalingPanel : ScalingPanel, ICurveRollItem
 			{
 				// Text is fully opaque at progress 0.3. It fades faster below that point (×5) than
 				// above it (×1.5).
-				var tx = (float)0.3;
+				var tx = 0.3f;
 				
 				var fDist = Math.Abs(visualProgress - tx);
 				

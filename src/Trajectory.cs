@@ -439,7 +439,7 @@ public class Trajectory
         if (_obj == null || _line == null || _pos.Count == 0)
             return;
 
-        MathEx.go_to(ref _line.alpha, targetAlpha, (float)Time.deltaTime);
+        MathEx.go_to(ref _line.alpha, targetAlpha, Time.deltaTime);
         if (_line.alpha == 0 && targetAlpha == 0)
         {
             Hide(false);
@@ -459,7 +459,7 @@ public class Trajectory
 
         // update opening animation
         if (openingAnimation.Processing)
-            opened = openingAnimation.Update((float)Time.deltaTime);
+            opened = openingAnimation.Update(Time.deltaTime);
 
         _JD = JD;
         Vector3D trajectoryShift = _obj.TrajectoryShift(_fixParents);
