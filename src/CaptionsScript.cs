@@ -139,8 +139,7 @@ public class CaptionsScript : Control
         }
         float dot = Vector3.Dot(direction, forward);
         // Points outside the universal cone are rejected. A cosine of exactly 1 disables the test.
-        bool inConeOfCamera = dot < cos && cos != 1.0;
-        if (inConeOfCamera)
+        if (dot < cos && cos != 1.0)
         {
             return false;
         }

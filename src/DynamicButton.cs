@@ -185,8 +185,7 @@ public class DynamicButton : Button
     {
         // Text width is rounded to whole, even pixels and capped by the width limit. The button's
         // target width then fits the caption.
-        var a = EvenSize(WholePixel(Caption.GetTextWidth(Caption.Text)));
-        Caption.DesignSize.x = Mathf.Min(a, _widthLimit);
+        Caption.DesignSize.x = Mathf.Min(EvenSize(WholePixel(Caption.GetTextWidth(Caption.Text))), _widthLimit);
         targetWidth = get_sufficient_size(false, true).x;
     }
 

@@ -15,8 +15,7 @@ public class SpotterButtonScript: MonoBehaviour
 	
 	void Update()
 	{
-		float heading = 0;
-		heading = Evrerel.StarWalk.SkyCore.gyroCompass.Heading();
+		float heading = Evrerel.StarWalk.SkyCore.gyroCompass.Heading();
 		arrow.transform.localRotation = Quaternion.AngleAxis(heading, Vector3.forward);
 	}
 }
