@@ -9,7 +9,7 @@ using Evrerel.Lib;
 public class InfoCaptions : Control
 {
 	InfoProvider infoProvider = null;
-	Vector3 o;
+	Vector3 captionLift;
     
 	List<Caption> sorted = new List<Caption>();
 	public void SetProvider(InfoProvider provider)
@@ -28,15 +28,15 @@ public class InfoCaptions : Control
 	void Start ()
 	{
 		// Vertical lift applied to every caption's screen point, scaled to device pixels.
-		o = new Vector3(0, 12*PixelScale, 0);
+		captionLift = new Vector3(0, 12*PixelScale, 0);
 	}
     
     /// <summary>
     /// Recreates the captions.
     /// </summary>
 	public void RecreateCaptions() {
-		foreach (var ttt in sorted) {
-			UnityEngine.Object.Destroy(ttt.gameObject);
+		foreach (var caption in sorted) {
+			UnityEngine.Object.Destroy(caption.gameObject);
 		}
 		sorted.Clear ();
 		if (SkyCore.infoCamera.IsAnimating)
@@ -66,7 +66,7 @@ public class InfoCaptions : Control
 		foreach (Caption caption in sorted) {
 			SkyObject captionedObject = caption.captionedObject;
 			Vector3D screen_xyz = CalculateCaptionCenter(captionedObject);
-			Vector3 pt = (Vector3) screen_xyz - o;
+			Vector3 pt = (Vector3) screen_xyz - captionLift;
 			caption.captionedObject = captionedObject;
 			caption.center = pt;
 			caption.dstAlpha = 1F;
@@ -147,9 +147,9 @@ public class InfoCaptions : Control
 	{
 		// Returns the first match in closeness order, so the nearest object wins where captions
 		// overlap.
-		foreach (Caption caption_ in sorted) {
-			if (caption_.Contains(pos)) {
-				return caption_.captionedObject;
+		foreach (Caption caption in sorted) {
+			if (caption.Contains(pos)) {
+				return caption.captionedObject;
 			}
 		}
 		return null;
