@@ -118,11 +118,11 @@ public class CaptionsScript : Control
             return Vector3.back;
         // This holds twice the half-height of the view plane at depth z. Dividing by it maps the
         // visible height onto screenHeight pixels, centred on the screen.
-        float halfFov = 2 * tan * p.z;
-        if (halfFov <= 0)
+        float viewHeight = 2 * tan * p.z;
+        if (viewHeight <= 0)
             return Vector3.back;
-        return new Vector3(p.x * screenHeight / halfFov + screenWidth / 2,
-            p.y * screenHeight / halfFov + screenHeight / 2, 1);
+        return new Vector3(p.x * screenHeight / viewHeight + screenWidth / 2,
+            p.y * screenHeight / viewHeight + screenHeight / 2, 1);
     }
 
     bool CalculateCaptionFloat(SkyObject obj, Vector2 offset, Vector2 leftTop, Vector2 rightBottom, Vector3 forward,
@@ -602,10 +602,10 @@ public class CaptionsScript : Control
             }
 
             bool isSelected = obj == selected;
-            float notLabeled = 1.0f;
+            float targetAlpha = 1.0f;
             if (isSelected || (want > 0) || (want == -1))
             {
-                notLabeled = 0.0f;
+                targetAlpha = 0.0f;
             }
 
             float xHalf = (Mathf.Abs(Vector3.Dot(size, orthUnitOffset)) * PixelScale) / 2;
@@ -620,11 +620,11 @@ public class CaptionsScript : Control
             }
 
             // Only visible labels are scaled by the edge fade. A target of 0 stays 0.
-            if (notLabeled != 0)
-                notLabeled *= caption.screenPosAlphaMultiplier;
+            if (targetAlpha != 0)
+                targetAlpha *= caption.screenPosAlphaMultiplier;
             // Alpha moves toward its target at 2 per second, so a full fade takes about half a
             // second.
-            MathEx.go_to(ref caption.alpha, notLabeled, 2 * Time.deltaTime);
+            MathEx.go_to(ref caption.alpha, targetAlpha, 2 * Time.deltaTime);
             if (caption.alpha == 0)
                 this.want[obj] = -1;
         }
@@ -671,9 +671,9 @@ public class CaptionsScript : Control
         const float ratioLimit = 0.2f;
 
         float o = Mathf.Abs(coord - screenSize / 2);
-        float size = 1;
+        float edgeAlpha = 1;
         if (o >= screenSize / 2 - border * PixelScale)
-            size = 0;
+            edgeAlpha = 0;
         else
         {
             float oLimit = screenSize * ratioLimit;
@@ -681,10 +681,10 @@ public class CaptionsScript : Control
             {
                 float maxO = screenSize / 2 - border * PixelScale - oLimit;
                 float val = o - oLimit;
-                size = 1f - (val / maxO);
+                edgeAlpha = 1f - (val / maxO);
             }
         }
-        return size;
+        return edgeAlpha;
     }
 
     /// <summary>
