@@ -117,16 +117,16 @@ public class DynamicButton : Button
             captionReady = false;
         }
 
-        float a1 = Mathf.Max(Screen.width, Screen.height) / 4;
-        float a2 = Mathf.Max(Screen.width, Screen.height);
+        float scrollSpeed = Mathf.Max(Screen.width, Screen.height) / 4;
+        float longerSide = Mathf.Max(Screen.width, Screen.height);
 
         if (captionLength != 0 && Caption.alpha != 0)
         {
-            currentCenter += Time.deltaTime * a1;
+            currentCenter += Time.deltaTime * scrollSpeed;
             // The scroll offset wraps every longer screen side and moves a quarter of it per
             // second. It is shifted so a centred caption of captionLength maps to 0.
-            currentCenter = MathEx.CircleRemainder(currentCenter, a2);
-            Caption.TextMaterial.SetFloat("_Center", currentCenter - (a2 - captionLength) / 2f);
+            currentCenter = MathEx.CircleRemainder(currentCenter, longerSide);
+            Caption.TextMaterial.SetFloat("_Center", currentCenter - (longerSide - captionLength) / 2f);
         }
         else
         {
