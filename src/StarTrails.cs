@@ -45,17 +45,17 @@ public class StarTrails : MonoBehaviour {
 			// -0.2.
 			tailAngle = tailAngle * TailFilter + value * (1 - TailFilter);
 
-			bool doTangle = false;
+			bool snapped = false;
 
 			// Within 0.0005 the angle snaps to the target so it can reach exactly zero.
 			if (Mathf.Abs (tailAngle - value) < .0005f) {
 				tailAngle = value;
-				doTangle = true;
+				snapped = true;
 			}
 				
 			if (value != 0 && !this.gameObject.activeSelf) {
 				this.gameObject.SetActive(true);
-			} else if (value == 0 && doTangle) {
+			} else if (value == 0 && snapped) {
 				if (this.gameObject.activeSelf) {
 					this.gameObject.SetActive(false);
 				}
