@@ -147,8 +147,8 @@ public class Trajectory
             return;
         
         Vector3D pos = _obj.TrajectoryPosition(JDring, _fixParents, ref _trajectoryShift);
-		var skyViewer = _line.visibleInInfo ? SkyCore.skyViewer.ObserverCameraPosition : SkyCore.navigator.GetObserverPosition();
-        double sqrObjectEye = Vector3D.SqrDistance(ref pos, ref skyViewer);
+		var eyePosition = _line.visibleInInfo ? SkyCore.skyViewer.ObserverCameraPosition : SkyCore.navigator.GetObserverPosition();
+        double sqrObjectEye = Vector3D.SqrDistance(ref pos, ref eyePosition);
         // The step is compared as a squared angle (squared distance over squared eye distance). At
         // scale 2 the target is 0.001 / 4.
         double desiredSqrStep = MinSpaceStep / ((double)_scale * _scale);
@@ -171,7 +171,7 @@ public class Trajectory
                 // steps measure mostly sideways, on-screen movement.
                 if (!_line.visibleInInfo)
                 {
-                    double dotPosObserver = Vector3D.Dot(pos - newpos, pos - skyViewer);
+                    double dotPosObserver = Vector3D.Dot(pos - newpos, pos - eyePosition);
                     sqrPosStep -= dotPosObserver * dotPosObserver / sqrObjectEye * 0.95;
                 }
                 double sqrSpaceStep = sqrPosStep / sqrObjectEye;
@@ -193,7 +193,7 @@ public class Trajectory
                 else
                 {
                     pos = newpos;
-					sqrObjectEye = Vector3D.SqrDistance(ref pos, ref skyViewer);
+					sqrObjectEye = Vector3D.SqrDistance(ref pos, ref eyePosition);
                     // When a point goes too far from the eye, the limit is recorded. Going
                     // backward stops at once, but going forward searches on with a growing dt,
                     // unlocked even if it had shrunk, until a nearer point or MaxTimeStep.
