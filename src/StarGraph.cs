@@ -89,14 +89,14 @@ public class StarGraph : MonoBehaviour {
         // Upper median: for 5 distances the index is 2, for 4 it is also 2.
         medianParsecDistance = parsecs[vertCount / 2];
 
-        double firstFunc = medianParsecDistance - minParsecDistance,
-            secondFunc = maxParsecDistance - medianParsecDistance;
+        double lowerSpan = medianParsecDistance - minParsecDistance,
+            upperSpan = maxParsecDistance - medianParsecDistance;
         var targetDistance = 2 * constellation.RadiusInScene;
         // Distances below and above the median are stretched separately, each half covering 2 ×
         // RadiusInScene. A zero span is divided by 1 so that an equal-distance set does not divide
         // by zero.
-        distanceCoef1 = targetDistance / (firstFunc > 0 ? firstFunc : 1);
-        distanceCoef2 = targetDistance / (secondFunc > 0 ? secondFunc : 1);
+        distanceCoef1 = targetDistance / (lowerSpan > 0 ? lowerSpan : 1);
+        distanceCoef2 = targetDistance / (upperSpan > 0 ? upperSpan : 1);
 
         starPos.Clear();
         var dirs = new Dictionary<SW.Star, Vector3>();
@@ -169,8 +169,8 @@ public class StarGraph : MonoBehaviour {
             for (int i = 0, last = 0; i != vertCount; i++) {
                 var star = graph.vertices[i];
                 var order = starOrder[star];
-                float big = i * vert / (vertCount - 1);
-                if (order > last || big > Depth) {
+                float proportionalDepth = i * vert / (vertCount - 1);
+                if (order > last || proportionalDepth > Depth) {
                     Depth++;
                 }
                 starOrder[star] = Depth;
