@@ -92,10 +92,10 @@ public class MoonRoll : CurveRoll
     /// Groups the texture number into one of eight phase-name indices. Any number outside 1..24
     /// yields -1.
     /// </summary>
-    string MoonName(int num, double angle)
+    string MoonName(int textureNumber, double angle)
     {
         int i;
-        switch(num)
+        switch(textureNumber)
         {
             case 1: i = 4; break;
             case 2: case 3: case 4: case 5: case 6: i = 5; break;
@@ -139,8 +139,8 @@ public class MoonRoll : CurveRoll
 
         SolarObject moon = SkyCore.objects.SolarObjectByTag("Moon");
         var angle = moon.GetPhaseAngleAtTransitTime(curNavigator);
-        int num = MoonNum(angle);
-        var moonName = TimePicker.date_int(num);
+        int textureNumber = MoonNum(angle);
+        var moonName = TimePicker.date_int(textureNumber);
         // Above 240 device pixels, the double-resolution texture is used.
         if (spriteSize*PixelScale > 240)
             moonName += "@2x";
@@ -169,7 +169,7 @@ public class MoonRoll : CurveRoll
         var textMoon = ((GameObject)Instantiate(Resources.Load("Prefabs/Text"))).GetComponent<SpriteText>();
         textMoon.transform.parent = item.transform;
         textMoon.transform.position = -Vector3.forward / 2;
-        textMoon.Text = MoonName(num, angle);
+        textMoon.Text = MoonName(textureNumber, angle);
         textMoon.BaseCharacterSize = CalcBaseCharacterSize();
         textMoon.Anchor = new anchor[] { anchor.CENTER, anchor.MIN_SIDE };
         textMoon.colorTag = textColorTag;

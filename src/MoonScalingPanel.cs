@@ -20,11 +20,11 @@ public class MoonScalingPanel : ScalingPanel, ICurveRollItem
 			{
 				// Text is fully opaque at progress 0.3. It fades faster below that point (×5) than
 				// above it (×1.5).
-				var tx = 0.3f;
+				var opaqueProgress = 0.3f;
 				
-				var fDist = Math.Abs(visualProgress - tx);
+				var fDist = Math.Abs(visualProgress - opaqueProgress);
 				
-				if(visualProgress > tx)
+				if(visualProgress > opaqueProgress)
 				{
 					fDist *= 1.5f;
 				}else
