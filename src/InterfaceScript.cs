@@ -1912,8 +1912,8 @@ public class InterfaceScript : Control, IMenuController {
 
 		// Mathf.Lerp clamps its t to 1, so this yields sliderPos / discretization. The fade is 1
 		// at position 0 and 0 from one detent away in either direction.
-		var time = Mathf.Lerp (1.0f, (float)(spectrumBar.sliderPos / spectrumBar.discretization), 3.0f);
-		States.visibleSpectreFade = 1.0f - Mathf.Clamp01 (Mathf.Abs (time));
+		var sliderOffset = Mathf.Lerp (1.0f, (float)(spectrumBar.sliderPos / spectrumBar.discretization), 3.0f);
+		States.visibleSpectreFade = 1.0f - Mathf.Clamp01 (Mathf.Abs (sliderOffset));
 		
 		// Cleared at the end of the frame, after every check above has seen the flag.
 		_updateInterface = false;
@@ -2308,10 +2308,10 @@ public class InterfaceScript : Control, IMenuController {
 		
 		SkyCore.JDstep = TimeStepAfterLimitations(SkyCore.navigator.JD, step);
 
-		var observer = skyViewer.GetTrackedObject as SolarObject;
+		var tracked = skyViewer.GetTrackedObject as SolarObject;
 		// TOWARDS physics is used only in mode 0 while tracking a solar object whose
 		// TrajectoryPeriod is at most 3650. Every other case spins kinetically.
-		timeSpinner.physicsType = (mode > 0 || observer == null || observer.TrajectoryPeriod() > 3650)
+		timeSpinner.physicsType = (mode > 0 || tracked == null || tracked.TrajectoryPeriod() > 3650)
 			? Spinner.PhysicsType.KINETIC
 				: Spinner.PhysicsType.TOWARDS;
 	}
