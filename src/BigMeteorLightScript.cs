@@ -88,8 +88,8 @@ public class BigMeteorLightScript : BaseMeteorLightScript
 
     private Color GetColor(float alpha)
     {
-        Color tmp = Color;
-        tmp.a *= alpha;
-        return tmp;
+        Color color = Color;
+        color.a *= alpha;
+        return color;
     }
 }

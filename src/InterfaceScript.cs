@@ -1674,9 +1674,9 @@ public class InterfaceScript : Control, IMenuController {
 			_screenWidth = width;
 			_screenHeight = height;
 			
-			var tmp = OrientationChanged;
-			if (tmp != null) {
-				tmp();
+			var handler = OrientationChanged;
+			if (handler != null) {
+				handler();
 			}
 		}
 	}

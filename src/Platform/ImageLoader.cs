@@ -100,12 +100,12 @@ namespace Platform
 		
 		private void OnImageTextureLoadedPrivate()
 		{
-			OnLoadingFinished tmp = _currentHandler;
+			OnLoadingFinished handler = _currentHandler;
 			// The state is cleared before the handler is invoked, so the handler may start the
 			// next Load.
 			_currentLoadName      = null;
 			_currentHandler       = null;
-			tmp( _texture );
+			handler( _texture );
 		}
 		
 		private void OnImageDataLoadedPrivate (int width, int height, int grayscale)
