@@ -52,9 +52,9 @@ public class RunApplication : MonoBehaviour
         
         if (instance.currentStep >= instance.stepsCount)
         {
-            GameObject cam1 = GameObject.Find("LoadingCamera");
-            if (cam1 != null)
-                cam1.SetActive(false);
+            GameObject loadingCamera = GameObject.Find("LoadingCamera");
+            if (loadingCamera != null)
+                loadingCamera.SetActive(false);
 
             DestroyImmediate(instance);
             instance = null;
