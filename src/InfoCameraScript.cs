@@ -366,8 +366,8 @@ public class InfoCameraScript : MonoBehaviour {
 
         // When the object must grow (fromTan < t), the curve is steepened so the approach happens
         // mostly at the end.
-        var progress2 = Math.Pow(progress, fromTan < t ? 10 : 1);
-        var tan = (fromTan + (t - fromTan) * progress2);
+        var curvedProgress = Math.Pow(progress, fromTan < t ? 10 : 1);
+        var tan = (fromTan + (t - fromTan) * curvedProgress);
         var len = 1 / tan / skyViewer.UniversalTan;
 
 
@@ -416,10 +416,10 @@ public class InfoCameraScript : MonoBehaviour {
   /// 0.
   /// </summary>
   private double MissionGap(SkyObject a) {
-    SolarObject a2 = a as SolarObject;
+    SolarObject child = a as SolarObject;
     SolarObject b = skyObject as  SolarObject;
-    if (a2 != null && b != null && a2.baseObject.parent == b.baseObject)
-      return 1.5 * Vector3D.Distance(a2.position, b.position);
+    if (child != null && b != null && child.baseObject.parent == b.baseObject)
+      return 1.5 * Vector3D.Distance(child.position, b.position);
     
     return 0;
   }
