@@ -80,9 +80,9 @@ public class Sharing
 
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				objActivity.Call("openEmail", message, filePath, subject, addressee);
+				sharePlugin.Call("openEmail", message, filePath, subject, addressee);
 			}
 		}
 
@@ -145,9 +145,9 @@ public class Sharing
 
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				result = objActivity.Call<bool>("openSpecificSharePanel", "twitter", message, filePath, contentType);
+				result = sharePlugin.Call<bool>("openSpecificSharePanel", "twitter", message, filePath, contentType);
 			}
 		}
 
@@ -186,9 +186,9 @@ public class Sharing
 		bool result = false;
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				result = objActivity.Call<bool>("openSpecificSharePanel", "facebook", message, filePath, contentType);
+				result = sharePlugin.Call<bool>("openSpecificSharePanel", "facebook", message, filePath, contentType);
 			}
 		}
 
@@ -224,9 +224,9 @@ public class Sharing
 		bool result = false;
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				result = objActivity.Call<bool>("openSpecificSharePanel", "instagram", null, filePath, "image/png");
+				result = sharePlugin.Call<bool>("openSpecificSharePanel", "instagram", null, filePath, "image/png");
 			}
 		}
 		if(result)
@@ -254,9 +254,9 @@ public class Sharing
 
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				objActivity.Call("saveToGallery", title, description, albumName, new System.Uri(imagePath).AbsolutePath);
+				sharePlugin.Call("saveToGallery", title, description, albumName, new System.Uri(imagePath).AbsolutePath);
 			}
 		}
 	}
@@ -282,9 +282,9 @@ public class Sharing
 
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				objActivity.Call("openRate", appID);
+				sharePlugin.Call("openRate", appID);
 			}
 		}
 	}
@@ -316,9 +316,9 @@ public class Sharing
 
 		using(AndroidJavaClass cls = new AndroidJavaClass("com.renranix.common.SharePlugin"))
 		{
-			using(AndroidJavaObject objActivity = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
+			using(AndroidJavaObject sharePlugin = cls.CallStatic<AndroidJavaObject>("getInstance", jo))
 			{
-				objActivity.Call("openSharePanel", message, filePath, type);
+				sharePlugin.Call("openSharePanel", message, filePath, type);
 			}
 		}
 	}
