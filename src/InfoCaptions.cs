@@ -84,8 +84,8 @@ public class InfoCaptions : Control
 			if (captionedObject == SkyCore.selection.GetSelectedObject) 
 				caption.dstAlpha = 0;
             // Ajusting new position
-            Vector2 half_d = caption.DesignSize;
-            caption.BorderMin = new Vector2(pt.x, pt.y) / PixelScale - half_d / 2.0f;
+            Vector2 designSize = caption.DesignSize;
+            caption.BorderMin = new Vector2(pt.x, pt.y) / PixelScale - designSize / 2.0f;
 		}
 		
 		// Closer objects sort first, so in the overlap pass they win space over farther ones.
