@@ -208,7 +208,7 @@ public class ObjectViewer
         if(!animatedZoom.Processing)
         {
             double screentan = ScreenTan;
-            double variationAbs = Vector3D.Angle(MathEx.ScreenToWorldPoint(pos[0] - deltaPos[0], QuaternionD.identity, screentan),
+            double variationOld = Vector3D.Angle(MathEx.ScreenToWorldPoint(pos[0] - deltaPos[0], QuaternionD.identity, screentan),
                                                  MathEx.ScreenToWorldPoint(pos[1] - deltaPos[1], QuaternionD.identity, screentan));
             double variationNew = Vector3D.Angle(MathEx.ScreenToWorldPoint(pos[0], QuaternionD.identity, screentan),
                                                  MathEx.ScreenToWorldPoint(pos[1], QuaternionD.identity, screentan));
@@ -216,7 +216,7 @@ public class ObjectViewer
             {
                 // Pinch zoom: the ratio of the old and new angles between the fingers. Spreading
                 // the fingers makes the new angle larger, so tan drops and the view zooms in.
-                this.targetTan *= variationAbs / variationNew;
+                this.targetTan *= variationOld / variationNew;
             }
         }
 
