@@ -50,7 +50,7 @@ namespace Evrerel {
             // Duration is distance over speed; a speed of 0 gives an infinite duration, or NaN
             // when x0 equals x1. Equal ends with a positive speed give 0, so the first update
             // applies x1.
-            _duration = (float)Math.Abs(x0 - x1) / speed;
+            _duration = Math.Abs(x0 - x1) / speed;
             _action = action;
         }
 
