@@ -27,7 +27,7 @@ namespace Evrerel
 		
 		static void Instantiate()
 		{
-			if(null == instance && null == instance)
+			if(null == instance)
 			{
 				GameObject g = new GameObject("[LoadManager]");
 				g.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable;
