@@ -280,7 +280,7 @@ namespace Evrerel.Service
                 notification.actions = new List<ClientAction>();
                 foreach (string i in value)
                 {
-                    string name = (string)i;
+                    string name = i;
                     // The old format packs the count into the name after the last underscore:
                     // "level_end_3" becomes name "level_end" with launchCount 3. A suffix that is
                     // not a number leaves the whole string as the name and the count as 0.
