@@ -350,18 +350,18 @@ namespace Evrerel.Service
             }
             
             // ok button
-            var okDick = djson["ok_button"] as Dictionary<string, object>;
-            notification.okTitle = (string)okDick["title"];
-            notification.okAction = (string)okDick["action"];
-            notification.checkAction = (string)okDick["check"];
+            var okButton = djson["ok_button"] as Dictionary<string, object>;
+            notification.okTitle = (string)okButton["title"];
+            notification.okAction = (string)okButton["action"];
+            notification.checkAction = (string)okButton["check"];
             // A notification needs an ok title and a cancel title. A missing title or text becomes
             // empty instead.
             if (notification.okTitle == null)
                 return null;
 
             // cancel button
-            var cancelDick = djson["cancel_button"] as Dictionary<string, object>;
-            notification.cancelTitle = (string)cancelDick["title"];
+            var cancelButton = djson["cancel_button"] as Dictionary<string, object>;
+            notification.cancelTitle = (string)cancelButton["title"];
             if (notification.cancelTitle == null)
                 return null;
 
