@@ -338,7 +338,7 @@ namespace Evrerel.Interface
                 actionButton.Anchor[1] = Control.anchor.MAX_SIDE;
                 // The navigation menu height is about 2.83 bars on phones and 3.37 on tablets,
                 // using the 32-unit bar height.
-                float navigationMenuHeight = (StoreUtils.IsTablet ? 3.37f : 2.83f) * 32;
+                float navigationMenuHeight = (StoreUtils.IsTablet ? 3.37f : 2.83f) * NAVIGATION_HEIGHT;
                 // In portrait the button goes below whichever is lower, the description or the
                 // preview plus the menu.
                 actionButton.BorderMax.y = Mathf.Max (

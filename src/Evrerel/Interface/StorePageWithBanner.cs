@@ -21,7 +21,7 @@ namespace Evrerel.Interface
             banner = bannerObject.GetComponent<StoreItem>();
             // The 8 extra is twice the 4 of BANNER_BACKGROUND_BORDER, e.g. 116 + 8 = 124 on a
             // phone.
-            banner.DesignSize.y = (StoreUtils.IsTablet ? BANNER_BACKGROUND_HEIGHT_TABLET : BANNER_BACKGROUND_HEIGHT_PHONE) + 8;
+            banner.DesignSize.y = (StoreUtils.IsTablet ? BANNER_BACKGROUND_HEIGHT_TABLET : BANNER_BACKGROUND_HEIGHT_PHONE) + 2 * BANNER_BACKGROUND_BORDER;
             base.Awake();
         }
 
