@@ -82,19 +82,19 @@ namespace Evrerel.Interface
 
         private void BasePriceChanged(StoreEntry se)
         {
-            CrossedText button = null;
+            CrossedText priceText = null;
             if (se == _se)
             {
-                button = basePrice;
+                priceText = basePrice;
             }
-            if (button == null)
+            if (priceText == null)
             {
                 return;
             }
             if (se.UnlockMode == UnlockMode.Buy)
             {
-                button.Text = se.BasePrice;
-                button.SetActive(se.activeStoreIDIndex != 0 && se.ButtonState == StoreActionButtonState.Buy);
+                priceText.Text = se.BasePrice;
+                priceText.SetActive(se.activeStoreIDIndex != 0 && se.ButtonState == StoreActionButtonState.Buy);
             }
         }
 
