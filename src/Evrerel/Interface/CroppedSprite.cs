@@ -83,15 +83,15 @@ namespace Evrerel.Interface
             } else if (CropMode == CropMode.CropY) {
                 designWidth = this.size.x;
                 var controlHeight = this.size.y;
-                var hwTexture = _tWidth / _tHeight;
-                designHeight = Mathf.Min(controlHeight, designWidth / hwTexture);
+                var textureAspect = _tWidth / _tHeight;
+                designHeight = Mathf.Min(controlHeight, designWidth / textureAspect);
                 height = designHeight / designWidth * _tWidth;
                 width = _tWidth;
             } else if (CropMode == CropMode.CropX) {
                 designHeight = this.size.y;
                 var controlWidth = this.size.x;
-                var hwTexture = _tWidth / _tHeight;
-                designWidth = Mathf.Min(controlWidth, designHeight * hwTexture);
+                var textureAspect = _tWidth / _tHeight;
+                designWidth = Mathf.Min(controlWidth, designHeight * textureAspect);
                 width = designWidth / designHeight * _tHeight;
                 height = _tHeight;
             } else if (CropMode == CropMode.HorizontalBanner) {
